@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PlayVideoButton : MonoBehaviour
+{
+	public string url;
+	public void PlayVideo()
+	{
+	}
+}
