@@ -106,7 +106,7 @@ public class ArtLoader : MonoBehaviour
 		//cache is done one-time initialization or update process if it has occurred, time to populate view
 		//based on where we need it feteching from
 		Debug.Log ("Cache is done");
-		if (GalleniaCache.cacheStatus == GalleniaCache.STATUS.NONE) 
+		if (GalleniaCache.cacheStatus == GalleniaCache.STATUS.ONLINE) 
 		{
 			if (galleryType == GALLERY_TYPE.CHARACTER)
 			{
@@ -163,7 +163,7 @@ public class ArtLoader : MonoBehaviour
 		//stored images, then the app's internal images, and finally it will show NOTHING in the scene
 		string imagePath = Application.persistentDataPath + "/CharacterArt/" + characterName;
 
-		if (GalleniaCache.cacheStatus == GalleniaCache.STATUS.NONE)
+		if (GalleniaCache.cacheStatus == GalleniaCache.STATUS.ONLINE)
 		{
 			
 			if (PlayerPrefs.GetInt("UpdateArt_" + characterName, 0) == 1 || PlayerPrefs.GetInt("CorruptDownloadArt_" + characterName, 0) == 1)	

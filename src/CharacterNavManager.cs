@@ -118,7 +118,7 @@ public class CharacterNavManager : MonoBehaviour
     /// </summary>
     void HandleCharacterDoneDownloading(string obj)
     {
-        if (GalleniaCache.cacheStatus == GalleniaCache.CacheState.Normal)
+        if (GalleniaCache.cacheStatus == GalleniaCache.STATUS.ONLINE)
         {
             Debug.LogWarning("arts are done");
             cache.UpdateCharacterArtVersion(obj);
@@ -133,7 +133,7 @@ public class CharacterNavManager : MonoBehaviour
 
     void HandleCharacterSoundsDoneDownloading(string obj)
     {
-        if (GalleniaCache.cacheStatus == GalleniaCache.CacheState.Normal)
+        if (GalleniaCache.cacheStatus == GalleniaCache.STATUS.ONLINE)
         {
             Debug.LogWarning("Sounds are done");
             cache.UpdateCharacterSoundsVersion(obj);

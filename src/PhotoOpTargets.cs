@@ -71,7 +71,7 @@ public class PhotoOpTargets : MonoBehaviour {
 	internal GalleniaCharacters CharacterForTracking{
 		set { 
 			Debug.Log("SET CHAR TO " + value);
-			if(value == GalleniaCharacters.NONE) 
+			if(value == GalleniaCharacters.None) 
 				return;
 			currentCharacter = value;
 			ToggleThisCharacter(false);

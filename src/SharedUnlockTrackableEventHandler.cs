@@ -30,9 +30,9 @@ public class SharedUnlockTrackableEventHandler : MonoBehaviour, Vuforia.ITrackab
 	{
 		if (newStatus == Vuforia.TrackableBehaviour.Status.TRACKED)
 		{
-			// The VR selection raises ComicUnlocked; any selection other than VR or ALLCHARACTERS
+			// The COMIC selection raises ComicUnlocked; any selection other than COMIC or ALLCHARACTERS
 			// is ignored.
-			if (DiscoverManagerAUS.alternateSelection == DiscoverManagerAUS.ALT_UNLOCK.VR)
+			if (DiscoverManagerAUS.alternateSelection == DiscoverManagerAUS.ALT_UNLOCK.COMIC)
 			{
 				OnTrackingFoundAlternate();
 			}

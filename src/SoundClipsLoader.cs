@@ -75,7 +75,7 @@ public class SoundClipsLoader : MonoBehaviour
     {
         Debug.Log("Cache is done");
 
-        if (GalleniaCache.cacheStatus == GalleniaCache.STATUS.VALID)
+        if (GalleniaCache.cacheStatus == GalleniaCache.STATUS.ONLINE)
         {
             string characterName = CharacterNavManager.GetSelectedCharacter().ToString();
             Debug.Log(characterName + "!!!!!");
@@ -110,7 +110,7 @@ public class SoundClipsLoader : MonoBehaviour
         // Offline, the hero is only shown if its folder already exists under persistent storage,
         // so heroes never downloaded stay empty.
         string directoryPath = Application.persistentDataPath + "/SoundClips/" + characterName;
-        if (GalleniaCache.cacheStatus == GalleniaCache.STATUS.VALID)
+        if (GalleniaCache.cacheStatus == GalleniaCache.STATUS.ONLINE)
         {
             Debug.LogWarning("UPDATE CHARACTER SOUNDS"); 
             // check if character needs to be updated

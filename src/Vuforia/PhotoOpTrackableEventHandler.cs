@@ -21,7 +21,7 @@ namespace Vuforia {
 		/// events.
 		/// </summary>
 		void OnEnable() {
-			if(ThisCharacter == GalleniaCharacters.NONE) {
+			if(ThisCharacter == GalleniaCharacters.None) {
 				Debug.LogError("Character not assigned!!!");
 			}
 			if(myTrackableBehaviour == null) {
