@@ -76,6 +76,9 @@ namespace UnityEngine
 			BuildingPrefab = false;
 		}
 
+		/// <summary>Reads the prefs file again (after PersistentDataPath or PlayerPrefsFile changed), as a new launch does.</summary>
+		public static void ReloadPlayerPrefs() => PlayerPrefs.Load();
+
 		/// <summary>Maps the given fixed hosts to a base URL on this machine.</summary>
 		public static void MapHosts(string baseUrl, params string[] hosts) { foreach (string h in hosts) HostMap[h] = baseUrl.TrimEnd('/'); }
 
