@@ -49,6 +49,7 @@ namespace UnityEngine
 			foreach (GameObject go in all.ToArray()) go.destroyed = true;
 			all.Clear(); coroutines.Clear(); destroyQueue.Clear(); levelQueue.Clear(); Scenes.Clear(); Levels.Clear();
 			Log.Clear(); Exceptions.Clear(); HostMap.Clear();
+			AndroidJavaObject.Calls.Clear(); WebCamTexture.Devices.Clear();
 			PersistentDataPath = EnvS("UNITY_PERSISTENT_DATA_PATH") ?? Path.Combine(Path.GetTempPath(), "app-persistent");
 			DataPath = EnvS("UNITY_DATA_PATH") ?? Path.Combine(AppContext.BaseDirectory, "app.apk");
 			StreamingAssetsFolder = EnvS("UNITY_STREAMING_ASSETS");
@@ -278,7 +279,14 @@ namespace UnityEngine
 			}
 		}
 
-		static void Finish(Coroutine c) { c.done = true; coroutines.Remove(c); }
+		// A coroutine that waits on a finished one goes on at once, in the same frame.
+		static void Finish(Coroutine c)
+		{
+			c.done = true;
+			coroutines.Remove(c);
+			foreach (Coroutine waiter in coroutines.Where(w => w.waitingOn == c && !w.done).ToArray())
+				if (!waiter.owner.destroyed && IsLive(waiter.owner.gameObject)) Advance(waiter);
+		}
 
 		static bool Ready(Coroutine c, bool endOfFramePhase, bool fixedPhase)
 		{

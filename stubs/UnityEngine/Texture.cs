@@ -44,10 +44,11 @@ namespace UnityEngine
 				if (bmp == null) return false;
 				w = bmp.Width; h = bmp.Height;
 				pixels = new Color32[w * h];
+				SKColor[] px = bmp.Pixels;
 				for (int y = 0; y < h; y++)
 					for (int x = 0; x < w; x++)
 					{
-						SKColor c = bmp.GetPixel(x, h - 1 - y);
+						SKColor c = px[(h - 1 - y) * w + x];
 						pixels[y * w + x] = new Color32(c.Red, c.Green, c.Blue, c.Alpha);
 					}
 				return true;
@@ -93,12 +94,14 @@ namespace UnityEngine
 		SKBitmap ToBitmap()
 		{
 			var bmp = new SKBitmap(w, h, SKColorType.Rgba8888, SKAlphaType.Unpremul);
+			var px = new SKColor[w * h];
 			for (int y = 0; y < h; y++)
 				for (int x = 0; x < w; x++)
 				{
 					Color32 c = pixels[y * w + x];
-					bmp.SetPixel(x, h - 1 - y, new SKColor(c.r, c.g, c.b, c.a));
+					px[(h - 1 - y) * w + x] = new SKColor(c.r, c.g, c.b, c.a);
 				}
+			bmp.Pixels = px;
 			return bmp;
 		}
 		byte[] Encode(SKEncodedImageFormat f, int quality)
@@ -176,7 +179,13 @@ namespace UnityEngine
 		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) : this(deviceName) { this.requestedWidth = requestedWidth; this.requestedHeight = requestedHeight; }
 		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS) : this(deviceName, requestedWidth, requestedHeight) { this.requestedFPS = requestedFPS; }
 		public WebCamTexture(int requestedWidth, int requestedHeight) : this() { this.requestedWidth = requestedWidth; this.requestedHeight = requestedHeight; }
-		public void Play() { if (deviceName == null && Devices.Count > 0) deviceName = Devices[0].name; isPlaying = true; }
+		// The device gives the requested size when one was asked for.
+		public void Play()
+		{
+			if (deviceName == null && Devices.Count > 0) deviceName = Devices[0].name;
+			if (requestedWidth > 0 && requestedHeight > 0) { width = requestedWidth; height = requestedHeight; }
+			isPlaying = true;
+		}
 		public void Pause() => isPlaying = false;
 		public void Stop() => isPlaying = false;
 		public Color32[] GetPixels32() => new Color32[width * height];

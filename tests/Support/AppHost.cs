@@ -28,6 +28,8 @@ namespace Tests
 			EngineHost.EchoLog = false;
 			EngineHost.PersistentDataPath = persistent ?? Path.Combine(NewFolder("persistent"), "files");
 			EngineHost.ReloadPlayerPrefs();
+			EtceteraAndroid.Calls.Clear();
+			FlurryAndroid.Calls.Clear();
 			ClearAppStatics();
 			return EngineHost.PersistentDataPath;
 		}
