@@ -436,7 +436,7 @@ namespace UnityEngine
 			{
 				if (condition()) return true;
 				Step();
-				if (frameCount % 30 == 0) System.Threading.Thread.Sleep(1);
+				if (WWW.Pending > 0 || frameCount % 30 == 0) System.Threading.Thread.Sleep(1);
 			}
 			return condition();
 		}
