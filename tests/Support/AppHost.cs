@@ -41,16 +41,28 @@ namespace Tests
 			Fresh(persistent);
 		}
 
-		/// <summary>Static events and static references to engine objects of the app's classes are cleared between tests.</summary>
+		static System.Collections.Generic.Dictionary<FieldInfo, object> initialStatics;
+
+		/// <summary>As a new process would have them: static events and static references to engine objects of the
+		/// app's classes are cleared, and static numbers, flags, enums and strings go back to their first values.</summary>
 		public static void ClearAppStatics()
 		{
-			foreach (Type t in App.GetTypes())
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-				{
-					if (f.IsLiteral || f.IsInitOnly) continue;
-					if (typeof(Delegate).IsAssignableFrom(f.FieldType) || typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))
-						f.SetValue(null, null);
-				}
+			var fields = App.GetTypes().Where(t => !t.ContainsGenericParameters)
+				.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				.Where(f => !f.IsLiteral && !f.IsInitOnly).ToList();
+			if (initialStatics == null)
+			{
+				initialStatics = new System.Collections.Generic.Dictionary<FieldInfo, object>();
+				foreach (FieldInfo f in fields)
+					if (f.FieldType.IsPrimitive || f.FieldType.IsEnum || f.FieldType == typeof(string)) initialStatics[f] = f.GetValue(null);
+			}
+			foreach (FieldInfo f in fields)
+			{
+				if (typeof(Delegate).IsAssignableFrom(f.FieldType) || typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))
+					f.SetValue(null, null);
+				else if (initialStatics.TryGetValue(f, out object first))
+					f.SetValue(null, first);
+			}
 		}
 
 		/// <summary>The Initialization scene's objects, as the example program makes them.</summary>
