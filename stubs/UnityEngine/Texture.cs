@@ -39,7 +39,10 @@ namespace UnityEngine
 		/// <summary>Decodes PNG or JPEG bytes; false (and the size unchanged) when they are no image.</summary>
 		public bool LoadImage(byte[] data)
 		{
-			using (SKBitmap bmp = data == null || data.Length == 0 ? null : SKBitmap.Decode(data))
+			// SKBitmap.Decode(byte[]) throws for bytes no codec knows, so the codec is asked first.
+			using (SKData sk = data == null || data.Length == 0 ? null : SKData.CreateCopy(data))
+			using (SKCodec codec = sk == null ? null : SKCodec.Create(sk))
+			using (SKBitmap bmp = codec == null ? null : SKBitmap.Decode(codec))
 			{
 				if (bmp == null) return false;
 				w = bmp.Width; h = bmp.Height;
@@ -55,13 +58,16 @@ namespace UnityEngine
 		}
 		public bool LoadImage(byte[] data, bool markNonReadable) => LoadImage(data);
 
-		// The engine shows an 8x8 question-mark texture for bytes that are no image.
+		// The engine shows an 8x8 question-mark texture for bytes that are no image, whose PNG is 122
+		// bytes (GalleniaCache's corrupt-download checks test that size): this red mark on a clear
+		// ground (rows top down) encodes to 122 bytes here too.
+		static readonly string[] QuestionMark = { "........", "..XXXX..", ".XX..XX.", ".....XX.", "....XX..", "...XX...", "........", "...XXX.." };
 		internal void LoadImageOrPlaceholder(byte[] data)
 		{
 			if (LoadImage(data)) return;
 			w = 8; h = 8;
 			pixels = new Color32[64];
-			for (int i = 0; i < 64; i++) pixels[i] = new Color32(255, 0, 255, 255);
+			for (int i = 0; i < 64; i++) pixels[i] = QuestionMark[7 - i / 8][i % 8] == 'X' ? new Color32(255, 0, 0, 255) : new Color32(0, 0, 0, 0);
 		}
 
 		public Color[] GetPixels() { var r = new Color[pixels.Length]; for (int i = 0; i < r.Length; i++) r[i] = pixels[i]; return r; }
