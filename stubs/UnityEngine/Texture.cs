@@ -58,9 +58,9 @@ namespace UnityEngine
 		}
 		public bool LoadImage(byte[] data, bool markNonReadable) => LoadImage(data);
 
-		// The engine shows an 8x8 question-mark texture for bytes that are no image, whose PNG is 122
-		// bytes (GalleniaCache's corrupt-download checks test that size): this red mark on a clear
-		// ground (rows top down) encodes to 122 bytes here too.
+		// The engine shows an 8x8 question-mark texture for bytes that are no image; GalleniaCache's
+		// corrupt-download checks expect its PNG to be 122 bytes, and this red mark on a clear ground
+		// (rows top down) encodes to 122 bytes with the SkiaSharp version pinned here.
 		static readonly string[] QuestionMark = { "........", "..XXXX..", ".XX..XX.", ".....XX.", "....XX..", "...XX...", "........", "...XXX.." };
 		internal void LoadImageOrPlaceholder(byte[] data)
 		{
