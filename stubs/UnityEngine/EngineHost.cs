@@ -429,14 +429,16 @@ namespace UnityEngine
 
 		public static void Step(int frames) { for (int i = 0; i < frames; i++) Step(); }
 		public static void RunFor(float seconds) { float end = Time.realtimeSinceStartup + seconds; while (Time.realtimeSinceStartup < end - 1e-6f) Step(); }
-		/// <summary>Steps frames until the condition holds (checked before each frame); false if maxFrames pass first.</summary>
+		/// <summary>Steps frames until the condition holds (checked before each frame); false once maxFrames have
+		/// passed and at least five seconds of real time, so that work off the main thread (downloads, queries) can end.</summary>
 		public static bool RunUntil(Func<bool> condition, int maxFrames = 6000)
 		{
-			for (int i = 0; i < maxFrames; i++)
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			for (int i = 0; i < maxFrames || clock.ElapsedMilliseconds < 5000; i++)
 			{
 				if (condition()) return true;
 				Step();
-				if (WWW.Pending > 0 || frameCount % 30 == 0) System.Threading.Thread.Sleep(1);
+				if (WWW.Pending > 0 || frameCount % 4 == 0) System.Threading.Thread.Sleep(1);
 			}
 			return condition();
 		}
