@@ -5,5 +5,6 @@ public class PlayVideoButton : MonoBehaviour
 	public string url;
 	public void PlayVideo()
 	{
+		Application.OpenURL(url);
 	}
 }

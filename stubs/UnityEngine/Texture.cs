@@ -39,7 +39,10 @@ namespace UnityEngine
 		/// <summary>Decodes PNG or JPEG bytes; false (and the size unchanged) when they are no image.</summary>
 		public bool LoadImage(byte[] data)
 		{
-			using (SKBitmap bmp = data == null || data.Length == 0 ? null : SKBitmap.Decode(data))
+			SKBitmap decoded = null;
+			try { decoded = data == null || data.Length == 0 ? null : SKBitmap.Decode(data); }
+			catch (ArgumentNullException) { } // SkiaSharp throws when no codec knows the bytes
+			using (SKBitmap bmp = decoded)
 			{
 				if (bmp == null) return false;
 				w = bmp.Width; h = bmp.Height;
