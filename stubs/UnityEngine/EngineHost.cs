@@ -222,7 +222,7 @@ namespace UnityEngine
 			var c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
 			c.stack.Push(routine);
 			coroutines.Add(c);
-			Advance(c);
+			Resume(c);
 			return c;
 		}
 
@@ -278,6 +278,14 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Runs a coroutine to its next yield and queues it behind those that yielded before it: waiting
+		/// coroutines resume in the order they yielded, as the engine's queue of delayed calls runs them.</summary>
+		static void Resume(Coroutine c)
+		{
+			Advance(c);
+			if (!c.done && coroutines.Remove(c)) coroutines.Add(c);
+		}
+
 		static void Finish(Coroutine c) { c.done = true; coroutines.Remove(c); }
 
 		static bool Ready(Coroutine c, bool endOfFramePhase, bool fixedPhase)
@@ -299,7 +307,7 @@ namespace UnityEngine
 		static void RunCoroutines(bool endOfFramePhase, bool fixedPhase)
 		{
 			foreach (Coroutine c in coroutines.ToArray())
-				if (Ready(c, endOfFramePhase, fixedPhase)) Advance(c);
+				if (Ready(c, endOfFramePhase, fixedPhase)) Resume(c);
 		}
 
 		// ---- Destroy ----

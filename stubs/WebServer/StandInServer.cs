@@ -32,6 +32,11 @@ namespace WebServer
         /// <summary>Receives one line per request when set.</summary>
         public Action<string> Log { get; set; }
 
+        /// <summary>When above zero, static files go out in chunks of this many bytes with FileChunkDelayMs
+        /// between them (a slow link, so a client sees a download progress over time).</summary>
+        public int FileChunkBytes { get; set; }
+        public int FileChunkDelayMs { get; set; }
+
         /// <summary>Every request so far as "METHOD /path?query", in arrival order.</summary>
         public string[] Requests { get { lock (requests) return requests.ToArray(); } }
 
@@ -164,7 +169,18 @@ namespace WebServer
             using (FileStream fs = File.OpenRead(full))
             {
                 res.ContentLength64 = fs.Length;
-                if (!headOnly) fs.CopyTo(res.OutputStream);
+                if (!headOnly && FileChunkBytes > 0)
+                {
+                    byte[] buf = new byte[FileChunkBytes];
+                    int n;
+                    while ((n = fs.Read(buf, 0, buf.Length)) > 0)
+                    {
+                        res.OutputStream.Write(buf, 0, n);
+                        res.OutputStream.Flush();
+                        Thread.Sleep(FileChunkDelayMs);
+                    }
+                }
+                else if (!headOnly) fs.CopyTo(res.OutputStream);
             }
             res.OutputStream.Close();
         }
