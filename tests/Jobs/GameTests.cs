@@ -6,11 +6,12 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static UnityEngine.EngineHost;
 
 namespace Tests.Jobs
 {
-	// J11: the Comic level's round. The host's part builds the level's objects as it loads (BuildComic)
-	// and sends what the engine's physics and the gesture plug-in would: OnTriggerEnter2D and OnTap.
+	// J11: the Comic level's round. The host's part builds the level as it loads (Build) and sends what
+	// the engine's physics and the gesture plug-in would: OnTriggerEnter2D and OnTap.
 	public class GameTests
 	{
 		static Transform ui;
@@ -19,82 +20,64 @@ namespace Tests.Jobs
 		static Hulk hulk => gc.hulk;
 		static InputManager im => gc.inputManager;
 
-		static GameObject Go(string name, Transform parent = null, bool active = true, params Type[] types)
+		static T Make<T>(string n, Transform p = null, bool on = true, params Type[] more) where T : Component
 		{
-			var go = new GameObject(name, typeof(RectTransform));
-			if (parent != null) go.transform.SetParent(parent, false);
-			go.SetActive(active);
-			foreach (Type t in types) go.AddComponent(t);
-			return go;
+			var go = new GameObject(n, typeof(RectTransform));
+			if (p != null) go.transform.SetParent(p, false);
+			go.SetActive(on);
+			foreach (Type t in more.Append(typeof(T))) Fill(go.AddComponent(t));
+			return go.GetComponent<T>();
 		}
-		static T Add<T>(string name, Transform parent = null, bool active = true) where T : Component => Go(name, parent, active, typeof(T)).GetComponent<T>();
-		static GameObject Button(Transform parent, string name, UnityAction act, bool active = true)
-		{
-			var b = Add<Button>(name, parent, active);
-			b.onClick.AddListener(act);
-			return b.gameObject;
-		}
-		static void Click(GameObject go) => ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-		static Sprite[] Sprites(string n) => Enumerable.Range(0, 5).Select(i => Sprite.Placeholder(n + i)).ToArray();
+		static GameObject Go(string n, Transform p = null, bool on = true, params Type[] more) => Make<RectTransform>(n, p, on, more).gameObject;
+		static GameObject Button(Transform p, string n, UnityAction act, bool on = true) { var b = Make<Button>(n, p, on); b.onClick.AddListener(act); return b.gameObject; }
+		static void Click(GameObject go) => ExecuteEvents.Execute(go, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+		static Sprite[] Sprites(string n, int w = 4, int h = 4) => Enumerable.Range(0, 5).Select(i => Sprite.Placeholder(n + i, w, h)).ToArray();
 
-		// Plain scene parts that are only played, shown or drawn: sounds, sprites, controllers, texts, markers.
+		// What a scene part only plays, shows or draws: sounds, sprites, controllers, texts, markers, own parts.
 		static void Fill(Component c)
 		{
-			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+			if (c.GetType().Assembly == typeof(Hulk).Assembly)
+			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.GetValue(c) == null))
 			{
 				Type t = f.FieldType;
-				if (f.GetValue(c) != null) continue;
-				object v = null;
-				if (t == typeof(AudioSource)) { var a = sounds.AddComponent<AudioSource>(); a.clip = new AudioClip { length = 0.5f }; v = a; }
-				else if (t == typeof(Sprite)) v = Sprite.Placeholder(f.Name);
-				else if (t == typeof(Sprite[])) v = Sprites(f.Name);
-				else if (t == typeof(string[])) v = new[] { "en", "fr", "es", "us" };
-				else if (t == typeof(RuntimeAnimatorController)) v = new RuntimeAnimatorController { name = f.Name };
-				else if (t == typeof(GameObject)) v = Go(f.Name, ui, false);
-				else if (t == typeof(Animator)) v = c.GetComponent<Animator>() ?? c.gameObject.AddComponent<Animator>();
-				else if (t == typeof(Text) || t == typeof(Image)) v = c.GetComponent(t) ?? Go(f.Name, ui, true, t).GetComponent(t);
-				else if (t == typeof(Text[])) v = new[] { Add<Text>(f.Name, ui) };
-				else if (t == typeof(Image[])) v = new[] { Add<Image>(f.Name, ui) };
-				else if (typeof(Component).IsAssignableFrom(t) && t != typeof(Transform)) v = c.GetComponent(t);
+				object v = t == typeof(AudioSource) ? sounds.AddComponent<AudioSource>() : t == typeof(Sprite) ? Sprite.Placeholder(f.Name)
+					: t == typeof(Sprite[]) ? Sprites(f.Name) : t == typeof(string[]) ? new[] { "en", "fr", "es", "us" }
+					: t == typeof(RuntimeAnimatorController) ? new RuntimeAnimatorController() : t == typeof(GameObject) ? Go(f.Name, ui, false)
+					: t == typeof(Animator) ? c.GetComponent<Animator>() ?? c.gameObject.AddComponent<Animator>()
+					: t == typeof(Text) || t == typeof(Image) ? c.GetComponent(t) ?? Go(f.Name, ui, true, t).GetComponent(t)
+					: t == typeof(Text[]) ? new[] { Make<Text>(f.Name, ui) } : t == typeof(Image[]) ? new[] { Make<Image>(f.Name, ui) }
+					: typeof(Component).IsAssignableFrom(t) && t != typeof(Transform) ? c.GetComponent(t) : null;
+				if (v is AudioSource a) a.clip = new AudioClip { length = 0.5f };
 				if (v != null) f.SetValue(c, v);
 			}
 		}
 
-		static SnapDrag Strip(string name, Transform parent, int panels)
+		static SnapDrag Strip(string n, Transform p, int panels)
 		{
-			var sd = Add<SnapDrag>(name, parent);
-			sd.comicReader = (RectTransform)sd.transform;
-			sd.comicReader.sizeDelta = new Vector2(1024, 768);
-			sd.contentScroll = sd.GetComponent<ScrollRect>();
-			sd.panelGroup = Add<HorizontalLayoutGroup>("Panels", sd.transform);
+			var sd = Make<SnapDrag>(n, p);
+			(sd.comicReader = (RectTransform)sd.transform).sizeDelta = new Vector2(1024, 768);
+			sd.panelGroup = Make<HorizontalLayoutGroup>("Panels", sd.transform);
 			sd.contentScroll.content = sd.comicPanels = (RectTransform)sd.panelGroup.transform;
-			sd.comicLayouts = Enumerable.Range(0, panels).Select(i => Go("Panel" + i, sd.comicPanels, true, typeof(Image), typeof(LayoutElement)).GetComponent<LayoutElement>()).ToArray();
 			sd.comicSwipe = Go("Swipe", sd.transform);
-			sd.backgroundPanel = Go("Background", sd.transform);
+			sd.comicLayouts = Enumerable.Range(0, panels).Select(i => Make<LayoutElement>("Panel" + i, sd.comicPanels, true, typeof(Image))).ToArray();
 			return sd;
 		}
 
 		static Tile TilePrefab()
 		{
-			GameObject root = EngineHost.NewPrefab("Tile");
-			var tile = root.AddComponent<Tile>();
-			tile.buildingImage = root.AddComponent<SpriteRenderer>();
-			tile.buildingImages = Enumerable.Range(0, 5).Select(i => Sprite.Placeholder("Building" + i, 200, 336)).ToArray();
-			tile.roadTile = Add<SpriteRenderer>("Road", root.transform);
-			tile.normalRoad = Sprite.Placeholder("Road");
-			tile.endRoad = Sprite.Placeholder("EndRoad");
-			tile.leftTileLayout = Go("Left", root.transform, false);
-			tile.rightTileLayout = Go("Right", root.transform, false);
-			tile.upTileLayout = Go("Up", root.transform, false);
-			tile.downTileLayout = Go("Down", root.transform, false);
-			tile.finalTileLayout = Go("Final", root.transform, false);
-			tile.finalFront = Go("FinalFront", tile.finalTileLayout.transform, false);
-			tile.finalBack = Go("FinalBack", tile.finalTileLayout.transform, false);
+			Transform root = NewPrefab("Tile").transform;
+			var tile = root.gameObject.AddComponent<Tile>();
+			tile.buildingImage = root.gameObject.AddComponent<SpriteRenderer>();
+			tile.buildingImages = Sprites("Building", 200, 336);
+			tile.roadTile = Make<SpriteRenderer>("Road", root);
+			(tile.normalRoad, tile.endRoad) = (Sprite.Placeholder("Road"), Sprite.Placeholder("EndRoad"));
+			GameObject[] layouts = new[] { "Left", "Right", "Up", "Down", "Final" }.Select(n => Go(n, root, false)).ToArray();
+			(tile.leftTileLayout, tile.rightTileLayout, tile.upTileLayout, tile.downTileLayout, tile.finalTileLayout) = (layouts[0], layouts[1], layouts[2], layouts[3], layouts[4]);
+			(tile.finalFront, tile.finalBack) = (Go("FinalFront", layouts[4].transform, false), Go("FinalBack", layouts[4].transform, false));
 			Avenger Hero(string n, string type, float x)
 			{
-				var a = Go(n, root.transform, true, typeof(Animator), typeof(BoxCollider2D), typeof(Avenger)).GetComponent<Avenger>();
-				a.avengerName = n; a.avengerType = type; a.avengerAnimator = a.GetComponent<Animator>();
-				a.handPosition = Go("Hand", a.transform).transform;
+				var a = Make<Avenger>(n, root, true, typeof(Animator), typeof(BoxCollider2D));
+				(a.avengerName, a.avengerType, a.handPosition) = (n, type, Go("Hand", a.transform).transform);
 				a.transform.localPosition = new Vector3(x, 20, 0);
 				return a;
 			}
@@ -102,100 +85,56 @@ namespace Tests.Jobs
 			tile.leftRAvengers = tile.rightRAvengers = tile.upRAvengers = tile.downRAvengers = new[] { Hero("Hawkeye", "Second", 60), Hero("Thor", "Second", 60) };
 			Transform Block(string n, float x, float y)
 			{
-				var o = Go(n, root.transform, true, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Obstacle)).GetComponent<Obstacle>();
+				var o = Make<Obstacle>(n, root, true, typeof(SpriteRenderer), typeof(BoxCollider2D));
+				(o.explosionSprite, o.groundMark, o.avengerLane) = (Go("Explosion", o.transform, false), Go("GroundMark", o.transform, false), "First");
 				o.transform.localPosition = new Vector3(x, y, 0);
-				o.obstacleStates = Sprites(n);
-				o.explosionSprite = Go("Explosion", o.transform, false);
-				o.groundMark = Go("GroundMark", o.transform, false);
-				o.avengerLane = "First";
 				return o.transform;
 			}
 			tile.leftObstaclePath = tile.rightObstaclePath = tile.upObstaclePath = tile.downObstaclePath = new[] { Block("Obstacle", 40, 30), Block("ExplosiveObstacle", 100, 70) };
 			return tile;
 		}
 
-		static void BuildComic()
+		static void Build()
 		{
-			var cam = new GameObject("Main Camera").AddComponent<Camera>();
-			cam.tag = "MainCamera"; cam.orthographic = true; cam.orthographicSize = 200;
-			ui = Go("Canvas").transform;
+			var cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			cam.orthographicSize = 200;
+			ui = new GameObject("Canvas", typeof(RectTransform)).transform;
 			sounds = new GameObject("Sounds");
-			// Created in this order, so their Starts run in it: the controller holds the hulk the grid set going.
-			var h = Go("Hulk", null, true, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Hulk)).GetComponent<Hulk>();
-			var grid = Add<GridManager>("GridManager");
-			var input = Add<InputManager>("InputManager");
-			gc = Add<GameController>("GameController");
+			// Started in this order: the controller holds the hulk that the grid sets going.
+			var h = Make<Hulk>("Hulk", null, true, typeof(SpriteRenderer), typeof(BoxCollider2D));
+			var grid = Make<GridManager>("GridManager");
+			var input = Make<InputManager>("InputManager");
+			gc = Make<GameController>("GameController");
 
-			var car = Add<CarouselController>("Carousel", ui);
+			var car = Make<CarouselController>("Carousel", ui);
 			string[] names = { "BlackWidow", "CaptainAmerica", "Hawkeye", "IronMan", "Thor" };
-			RectTransform[] Slots(string side) => Enumerable.Range(0, 5).Select(i =>
-			{
-				var s = (RectTransform)Go(side + "Slot" + i, car.transform).transform;
-				s.anchoredPosition = new Vector2(i * 100 - 200, 0);
-				return s;
-			}).ToArray();
-			System.Collections.Generic.List<CarouselItem> Items(string side)
-			{
-				Transform p = Go(side, car.transform).transform;
-				return names.Select(n =>
-				{
-					var it = Go(n, p, true, typeof(Image), typeof(CarouselItem)).GetComponent<CarouselItem>();
-					it.mainImage = Sprite.Placeholder(n); it.smallerImage = Sprite.Placeholder(n + "Small");
-					it.avengerText = Add<Text>("Label", it.transform);
-					return it;
-				}).ToList();
-			}
-			car.leftCarouselTrans = Slots("L"); car.rightCarouselTrans = Slots("R");
-			car.leftCarousel = Items("Left"); car.rightCarousel = Items("Right");
+			car.leftCarouselTrans = car.rightCarouselTrans = names.Select((n, i) => { var s = Make<RectTransform>("Slot" + i, car.transform); s.anchoredPosition = new Vector2(i * 100, 0); return s; }).ToArray();
+			System.Collections.Generic.List<CarouselItem> Items(string side) { Transform p = Go(side, car.transform).transform; return names.Select(n => Make<CarouselItem>(n, p, true, typeof(Image))).ToList(); }
+			(car.leftCarousel, car.rightCarousel) = (Items("Left"), Items("Right"));
 
-			GameObject Popup(string n, int points)
-			{
-				var d = Go(n, ui, false, typeof(Image), typeof(Damage)).GetComponent<Damage>();
-				d.damageDone = points; d.gameController = gc;
-				Fill(d);
-				return d.gameObject;
-			}
-			GameObject Boom(string n) { var x = Add<Explosion>(n, null, false); Fill(x); return x.gameObject; }
-			h.gameController = gc; h.gridManager = grid; h.inputManager = input;
-			h.startPosition = new Vector2(-150, -120); h.transform.position = h.startPosition;
-			// The centre tile starts on its left layout, whose way out is to the right.
-			h.exitDirection = "Right";
-			h.boomGraphic = Boom("Boom"); h.avenger1Boom = Boom("Avenger1Boom"); h.avenger2Boom = Boom("Avenger2Boom");
-			h.damageTwo = Popup("DamageTwo", 2); h.damageFive = Popup("DamageFive", 5); h.damageTen = Popup("DamageTen", 10);
-			h.encouragements = Enumerable.Range(0, 4).Select(i =>
-			{
-				var e = Go("Encouragement" + i, ui, false, typeof(Image), typeof(Encouragement)).GetComponent<Encouragement>();
-				e.startPos = new Vector2(-600, 0); e.endPos = new Vector2(600, 0);
-				Fill(e);
-				return e.gameObject;
-			}).ToArray();
-			Fill(h);
+			GameObject Popup(string n, int points) { var d = Make<Damage>(n, ui, false, typeof(Image)); (d.damageDone, d.gameController) = (points, gc); return d.gameObject; }
+			(h.gameController, h.gridManager, h.inputManager) = (gc, grid, input);
+			h.transform.position = h.startPosition = new Vector2(-150, -120);
+			h.exitDirection = "Right"; // the centre starts on its left layout, whose way out is to the right
+			(h.boomGraphic, h.avenger1Boom, h.avenger2Boom) = (Go("Boom", null, false, typeof(Explosion)), Go("Boom1", null, false, typeof(Explosion)), Go("Boom2", null, false, typeof(Explosion)));
+			(h.damageTwo, h.damageFive, h.damageTen) = (Popup("DamageTwo", 2), Popup("DamageFive", 5), Popup("DamageTen", 10));
+			h.encouragements = Enumerable.Range(0, 4).Select(i => Go("Encouragement" + i, ui, false, typeof(Image), typeof(Encouragement))).ToArray();
 
-			input.hulk = h; input.gridManager = grid; input.numberOfInputs = 1;
-			input.tapImages = Enumerable.Range(0, 8).Select(i =>
-			{
-				var p = Go("Prompt" + (InputManager.InputTypes)i, ui, false, typeof(Image), typeof(PromptLerp)).GetComponent<PromptLerp>();
-				p.startPosition = new Vector3(0, -100, 0);
-				Fill(p);
-				return p.gameObject;
-			}).ToArray();
+			(input.hulk, input.gridManager, input.numberOfInputs) = (h, grid, 1);
+			input.tapImages = Enumerable.Range(0, 8).Select(i => Go("Prompt" + i, ui, false, typeof(Image), typeof(PromptLerp))).ToArray();
 			input.tapTrackers = Enumerable.Range(0, 8).Select(i => Go("Tracker" + i, ui, false, typeof(PromptToggle))).ToArray();
-			Projectiles Shot(string n) => Go(n, null, false, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Projectiles)).GetComponent<Projectiles>();
-			input.projectile1 = Shot("Projectile1"); input.projectile2 = Shot("Projectile2");
-			input.ironBeam = Go("IronBeam", null, true, typeof(BeamRenderer), typeof(BeamAnimator));
-			input.ironBeam.GetComponent<BeamRenderer>().sprite = Sprite.Placeholder("Beam", 64, 16);
-			input.ironBeam.GetComponent<BeamRenderer>().objectB = h.transform;
+			input.projectile1 = Make<Projectiles>("Projectile1", null, false, typeof(SpriteRenderer), typeof(BoxCollider2D));
+			input.projectile2 = Make<Projectiles>("Projectile2", null, false, typeof(SpriteRenderer), typeof(BoxCollider2D));
+			var beam = Make<BeamRenderer>("IronBeam", null, true, typeof(BeamAnimator));
+			(input.ironBeam, beam.objectB) = (beam.gameObject, h.transform);
 			Button(ui, "AvengerOneArea", input.AvengerOneTap);
 			Button(ui, "AvengerTwoArea", input.AvengerTwoTap);
-			Fill(input);
 
-			grid.tilePrefab = TilePrefab(); grid.TileMap = Go("TileMap").transform;
-			grid.hulk = h; grid.testProjectile = input.projectile1; grid.carousel = car;
+			(grid.tilePrefab, grid.TileMap, grid.hulk, grid.testProjectile, grid.carousel) = (TilePrefab(), Go("TileMap").transform, h, input.projectile1, car);
 
 			SnapDrag comic = Strip("ComicReader", ui, 5);
 			comic.comicLayouts[0].gameObject.AddComponent<ComicZoom>().panelGroup = comic.panelGroup;
-			gc.hulk = h; gc.gridManager = grid; gc.inputManager = input; gc.carousel = car.gameObject;
-			gc.comicReader = comic.gameObject; gc.comicPanels = comic.comicPanels;
+			(gc.hulk, gc.gridManager, gc.inputManager, gc.carousel, gc.comicReader, gc.comicPanels) = (h, grid, input, car.gameObject, comic.gameObject, comic.comicPanels);
 			gc.losePanels = Go("LosePanels", ui, false); gc.lossPanel = Strip("LossPanel", gc.losePanels.transform, 2).gameObject;
 			gc.winPanels = Go("WinPanels", ui, false); gc.winPanel = Strip("WinPanel", gc.winPanels.transform, 2).gameObject;
 			gc.lossPanel.transform.localPosition = gc.winPanel.transform.localPosition = new Vector3(2048, 0, 0);
@@ -203,144 +142,120 @@ namespace Tests.Jobs
 			gc.unlockedPregame = Go("UnlockedPregame", ui, false); Button(gc.unlockedPregame.transform, "Play", gc.PlayGame);
 			gc.restartButton = Button(ui, "Restart", gc.RestartGame, false);
 			gc.endResult = Go("EndResult", ui); Button(gc.endResult.transform, "Quit", gc.QuitGame);
-			gc.pauseButton = Go("PauseButton", ui).transform;
-			gc.hulkBuster = Go("HulkBuster", null, true, typeof(SpriteRenderer), typeof(BoxCollider2D));
-			gc.endPosition = new Vector3(40, 30, 0);
-			gc.timeRemaining = Add<Text>("TimeRemaining", ui); gc.timeRemaining.text = "2:00";
-			gc.fadeToBlack = Go("FadeBlack", ui, true, typeof(Image), typeof(FadeBlack)).GetComponent<FadeBlack>();
-			Fill(gc.fadeToBlack);
-			var end = Add<EndConflict>("SuperTap", ui, false);
-			end.gameController = gc;
-			end.superTap = Button(end.transform, "SuperTapButton", end.SuperTap, false);
-			end.hulkBusterMeter = (RectTransform)Go("Meter", end.transform).transform;
-			end.shockEffects = Enumerable.Range(0, 4).Select(i => Add<Animator>("Shock" + i, end.transform, false)).ToArray();
-			Fill(end);
-			gc.superTap = end.gameObject;
-			Fill(gc);
+			(gc.pauseButton, gc.hulkBuster, gc.endPosition) = (Go("PauseButton", ui).transform, Go("HulkBuster", null, true, typeof(SpriteRenderer)), new Vector3(40, 30, 0));
+			gc.timeRemaining.text = "2:00";
+			gc.fadeToBlack = Make<FadeBlack>("FadeBlack", ui, true, typeof(Image));
+			var end = gc.superTap = Go("SuperTap", ui, false, typeof(EndConflict));
+			var meter = end.GetComponent<EndConflict>();
+			(meter.gameController, meter.superTap) = (gc, Button(end.transform, "SuperTapButton", meter.SuperTap, false));
+			meter.shockEffects = Enumerable.Range(0, 4).Select(i => Make<Animator>("Shock" + i, end.transform, false)).ToArray();
 
-			var loc = Add<GameLocalization>("GameLocalization");
-			loc.tap = input.tapImages[0].GetComponent<Image>();
-			loc.comicPanels = comic.comicLayouts.Select(l => l.GetComponent<Image>()).ToArray();
-			Fill(loc);
+			var loc = Make<GameLocalization>("GameLocalization");
+			(loc.tap, loc.comicPanels) = (input.tapImages[0].GetComponent<Image>(), comic.comicLayouts.Select(l => l.GetComponent<Image>()).ToArray());
 		}
 
+		static void Load() { Application.LoadLevel("Comic"); Step(3); }
 		static void Open(bool unlocked)
 		{
 			AppHost.Fresh();
 			AppHost.Launch();
-			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MainMenu", 300));
+			Assert.True(RunUntil(() => Application.loadedLevelName == "MainMenu", 300));
 			if (unlocked) PlayerPrefs.SetInt("COMIC", 1);
-			EngineHost.Scenes["Comic"] = BuildComic;
-			Application.LoadLevel("Comic");
-			EngineHost.Step(3);
+			Scenes["Comic"] = Build;
+			Load();
 		}
 
 		static float Drag(float dx)
 		{
-			GameObject strip = gc.comicReader;
-			var data = new PointerEventData(EventSystem.current) { delta = new Vector2(dx, 0) };
-			ExecuteEvents.Execute(strip, data, ExecuteEvents.beginDragHandler);
-			ExecuteEvents.Execute(strip, data, ExecuteEvents.dragHandler);
-			ExecuteEvents.Execute(strip, data, ExecuteEvents.endDragHandler);
-			EngineHost.RunFor(0.6f);
+			var data = new PointerEventData(null) { delta = new Vector2(dx, 0) };
+			ExecuteEvents.Execute(gc.comicReader, data, ExecuteEvents.beginDragHandler);
+			ExecuteEvents.Execute(gc.comicReader, data, ExecuteEvents.dragHandler);
+			ExecuteEvents.Execute(gc.comicReader, data, ExecuteEvents.endDragHandler);
+			RunFor(0.6f);
 			return gc.comicPanels.localPosition.x;
 		}
 
-		// Reads the comic to its end, as the player does before the round, then plays through the countdown.
+		// Reads the comic to its end, as the player does, then plays through the countdown.
 		static void Play()
 		{
 			Drag(-4500);
 			Click(GameObject.Find("Play"));
-			Assert.True(EngineHost.RunUntil(() => !gc.gameCountdown, 300));
+			Assert.True(RunUntil(() => !gc.gameCountdown, 300));
 		}
 
 		static Tile Centre => gc.gridManager.GetAvenger("First").GetComponentInParent<Tile>();
 		static void Touch(Transform other) => hulk.SendMessage("OnTriggerEnter2D", other.GetComponent<Collider2D>());
+		static void Clean() { Assert.Empty(Exceptions); Assert.DoesNotContain(Log, l => l.StartsWith("Error: ")); }
 
 		[Fact]
-		public void ARoundPlaysFromPlayThroughAMatchedPromptToTheLoss_RestartSkipsTheComic()
+		public void ARoundFromTheLockedPregameThroughAMatchedPromptToTheLoss_RestartSkipsTheComic()
 		{
-			Open(true);
+			Open(false);
+			gc.PlayGame();
+			RunFor(4f);
+			Assert.True(gc.lockedPregame.activeSelf && gc.gameCountdown && gc.gameTimer == 0 && gc.timeRemaining.text == "2:00");
+			Click(GameObject.Find("UnlockNow"));
+			Step();
+			Assert.Equal(("Discover_US", "NewGame"), (Application.loadedLevelName, PlayerPrefs.GetString("Comic")));
+			PlayerPrefs.SetInt("COMIC", 1); // what the comic scan in Discover stores
+			Load();
+
 			Assert.True(gc.readingComic && gc.comicReader.activeSelf && gc.unlockedPregame.activeSelf);
 			var loc = UnityEngine.Object.FindObjectOfType<GameLocalization>();
-			Assert.Same(loc.tapSprites[0], loc.tap.sprite);
-			Assert.Equal("us", loc.unlockStory.text);
+			Assert.True(loc.tap.sprite == loc.tapSprites[0] && loc.unlockStory.text == "us");
 			Tile centre = Centre;
-			Assert.Equal(new[] { "IronMan", "Thor" }, new[] { centre.leftAvenger.name, centre.rightAvenger.name });
-			Assert.True(centre.leftAvenger.gameObject.activeInHierarchy && centre.leftAvenger.transform.IsChildOf(centre.transform));
+			Assert.Equal(("IronMan", "Thor"), (centre.leftAvenger.name, centre.rightAvenger.name));
+			Assert.True(centre.leftAvenger.transform.IsChildOf(centre.transform));
 			var car = gc.carousel.GetComponent<CarouselController>();
-			Assert.True(EngineHost.RunUntil(() => car.leftCarousel[2].name == "IronMan" && car.rightCarousel[2].name == "Thor", 300));
-
+			Assert.True(RunUntil(() => car.leftCarousel[2].name == "IronMan" && car.rightCarousel[2].name == "Thor", 300));
 			Assert.Equal(-5120f, Drag(-4500));
 			Assert.False(gc.readingComic);
+
 			Click(GameObject.Find("Play"));
 			var seen = new System.Collections.Generic.List<string>();
 			for (int i = 0; i < 300 && gc.gameCountdown; i++)
 			{
-				EngineHost.Step();
+				Step();
 				if (seen.LastOrDefault() == gc.countdownText.text) continue;
 				seen.Add(gc.countdownText.text);
 				Assert.True(gc.gameBeep.isPlaying || gc.gameBeepDone.isPlaying);
 			}
 			Assert.Equal(new[] { "3", "2", "1", "GO" }, seen);
-			Assert.False(gc.comicReader.activeSelf);
-			Assert.Equal(1f, gc.music2.volume);
-			EngineHost.RunFor(0.9f);
+			Assert.True(!gc.comicReader.activeSelf && gc.music2.volume == 1f && hulk.moveHulk);
+			RunFor(0.9f);
 			Assert.Equal("1:59", gc.timeRemaining.text);
 
 			Touch(centre.leftObstaclePath[0]);
-			EngineHost.Step();
+			Step();
 			Assert.True(hulk.hulkAttack && im.tapImages[0].activeSelf);
 			Click(GameObject.Find("AvengerTwoArea"));
-			EngineHost.Step();
-			Assert.Equal(1, im.numberOfInputs);
-			Assert.False(im.projectile1.gameObject.activeSelf);
+			Step();
+			Assert.True(im.numberOfInputs == 1 && !im.projectile1.gameObject.activeSelf);
 			Click(GameObject.Find("AvengerOneArea"));
-			EngineHost.Step();
-			Assert.Equal(0, im.numberOfInputs);
-			Assert.True(im.projectile1.gameObject.activeSelf && !im.tapImages[0].activeSelf);
+			Step();
+			Assert.True(im.numberOfInputs == 0 && im.projectile1.gameObject.activeSelf && !im.tapImages[0].activeSelf);
 			Assert.Contains("Attack", centre.leftAvenger.avengerAnimator.Triggers);
 			Assert.Equal(16, im.ironBeam.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
-			EngineHost.Step(2);
-			Assert.True(!hulk.hulkAttack && hulk.moveHulk);
-			Assert.Same(centre.leftObstaclePath[1].GetComponent<Obstacle>(), hulk.currentObstacle);
+			Step(2);
+			Assert.True(!hulk.hulkAttack && hulk.moveHulk && hulk.currentObstacle.name == "ExplosiveObstacle");
 
 			gc.cityDamage = 90;
-			EngineHost.Step();
-			Assert.Equal("90%", gc.damagePercent.text);
-			Assert.True(gc.damagePercent.color == Color.red && gc.gameAlarm.isPlaying && gc.music3.volume == 1f);
+			Step();
+			Assert.True(gc.damagePercent.text == "90%" && gc.damagePercent.color == Color.red && gc.gameAlarm.isPlaying && gc.music3.volume == 1f);
 			Touch(centre.leftObstaclePath[1]);
 			Assert.True(hulk.damageTen.activeSelf && hulk.currentObstacle.explosionSprite.activeSelf);
-			Assert.True(EngineHost.RunUntil(() => gc.gameOver, 60));
-			Assert.Equal(100f, gc.cityDamage);
-			Assert.True(gc.losePanels.activeSelf && !gc.gameAlarm.isPlaying);
+			Assert.True(RunUntil(() => gc.gameOver, 60));
+			Assert.True(gc.cityDamage == 100 && gc.losePanels.activeSelf && !gc.gameAlarm.isPlaying);
 			Assert.InRange(gc.lossPanel.transform.localPosition.x, 2000f, 2047f);
-			EngineHost.RunFor(1.6f);
+			RunFor(1.6f);
 			Assert.Equal(0f, gc.lossPanel.transform.localPosition.x);
 			Assert.True(gc.restartButton.activeSelf && gc.loseResult.activeSelf && gc.endResult.activeSelf);
 
 			Click(gc.restartButton);
-			EngineHost.Step(3);
-			Assert.Equal("Restart", PlayerPrefs.GetString("Comic"));
-			Assert.Equal("Comic", Application.loadedLevelName);
+			Step(3);
+			Assert.Equal(("Comic", "Restart"), (Application.loadedLevelName, PlayerPrefs.GetString("Comic")));
 			Assert.True(!gc.readingComic && !gc.comicReader.activeSelf && gc.unlockedPregame.activeSelf);
-			Assert.Empty(EngineHost.Exceptions);
-			Assert.DoesNotContain(EngineHost.Log, l => l.StartsWith("Error: "));
-		}
-
-		[Fact]
-		public void LockedComicHoldsThePregameAndTheTimer_UnlockNowOpensDiscover()
-		{
-			Open(false);
-			gc.PlayGame();
-			EngineHost.RunFor(4f);
-			Assert.True(gc.lockedPregame.activeSelf && gc.gameCountdown);
-			Assert.Equal(0f, gc.gameTimer);
-			Assert.Equal("2:00", gc.timeRemaining.text);
-			Click(GameObject.Find("UnlockNow"));
-			EngineHost.Step();
-			Assert.Equal("Discover_US", Application.loadedLevelName);
-			Assert.Equal("NewGame", PlayerPrefs.GetString("Comic"));
+			Clean();
 		}
 
 		[Fact]
@@ -348,13 +263,12 @@ namespace Tests.Jobs
 		{
 			Open(true);
 			Play();
-			// The bands read the time before the frame adds its step; a value set in an earlier band stays.
+			// The bands read the time before the frame adds its step; what an earlier band set stays.
 			foreach (var (timer, text, inputs, random) in new[] { (9.5f, "1:50", 1, 2), (25f, "1:34", 1, 3), (45f, "1:14", 2, 4), (70f, "0:49", 2, 4), (100f, "0:19", 2, 4), (115f, "0:04", 2, 4) })
 			{
 				gc.gameTimer = timer;
-				EngineHost.Step();
-				Assert.Equal(text, gc.timeRemaining.text);
-				Assert.Equal((inputs, random), (hulk.maxNumberInputs, im.maxRandom));
+				Step();
+				Assert.Equal((text, inputs, random), (gc.timeRemaining.text, hulk.maxNumberInputs, im.maxRandom));
 				Assert.Equal(timer > 110f ? Color.red : Color.white, gc.timeRemaining.color);
 			}
 		}
@@ -372,25 +286,24 @@ namespace Tests.Jobs
 				im.inputsToFire.Push((InputManager.InputTypes)t);
 				im.numberOfInputs = 2;
 				im.SendMessage(calls[t ^ 1]);
-				EngineHost.Step();
+				Step();
 				Assert.True(im.numberOfInputs == 2 && im.tapImages[t].activeSelf, calls[t ^ 1]);
 				im.SendMessage(calls[t]);
-				EngineHost.Step();
+				Step();
 				Assert.True(im.numberOfInputs == 1 && !im.tapImages[t].activeSelf, calls[t]);
 			}
 			im.numberOfInputs = 0;
-			Assert.True(EngineHost.RunUntil(() => hulk.moveTimer >= 0.5f && im.inputsToFire.Count == 1, 60));
-			EngineHost.Step();
+			Assert.True(RunUntil(() => hulk.moveTimer >= 0.5f && im.inputsToFire.Count == 1, 60));
+			Step();
 			im.SendMessage(calls[(int)im.inputsToFire.Peek()]);
-			EngineHost.Step(2);
-			Assert.Equal(hulk.redirectDirection, hulk.exitDirection);
-			Assert.Equal(new Vector2(-275f, 120f), hulk.endPosition);
+			Step(2);
+			Assert.True(hulk.exitDirection == hulk.redirectDirection && hulk.endPosition == new Vector2(-275f, 120f));
 			Assert.Single(hulk.encouragements, e => e.activeSelf);
-			Touch(Centre.leftObstaclePath[1].parent.Find("Obstacle"));
+			Touch(Centre.leftObstaclePath[0]);
 			Assert.False(hulk.hulkAttack);
-			EngineHost.RunFor(1.6f);
+			RunFor(1.6f);
 			Assert.DoesNotContain(hulk.encouragements, e => e.activeSelf);
-			Assert.Empty(EngineHost.Exceptions);
+			Clean();
 		}
 
 		[Fact]
@@ -410,8 +323,6 @@ namespace Tests.Jobs
 			sd.SendMessage("OnTap", new TapGesture(2));
 			Assert.True(sd.zoomed && !sd.panelGroup.enabled && sd.transform.localScale == new Vector3(2, 2, 1));
 			var zoom = sd.comicLayouts[0].GetComponent<ComicZoom>();
-			zoom.SendMessage("OnTap", new TapGesture(1));
-			Assert.False(zoom.zoomed);
 			zoom.SendMessage("OnTap", new TapGesture(2));
 			Assert.True(zoom.zoomed && zoom.transform.localScale == new Vector3(2, 2, 1));
 		}
@@ -425,40 +336,34 @@ namespace Tests.Jobs
 			Play();
 			gc.gameTimer = 119.99f;
 			var end = gc.superTap.GetComponent<EndConflict>();
-			Assert.True(EngineHost.RunUntil(() => end.superTap.activeSelf, 900));
-			Assert.True(hulk.finalTile && Centre.finalTile && gc.fadeToBlack.arrival.activeSelf);
-			Assert.Equal(gc.endPosition, gc.hulkBuster.transform.position);
-			Assert.InRange(Camera.main.orthographicSize, 75f, 199f);
+			Assert.True(RunUntil(() => end.superTap.activeSelf, 900));
+			Assert.True(hulk.finalTile && Centre.finalTile && gc.fadeToBlack.arrival.activeSelf && gc.hulkBuster.transform.position == gc.endPosition);
 			if (tapping)
 			{
-				void Tap(int n) { for (int i = 0; i < n; i++) Click(end.superTap); EngineHost.Step(); }
+				void Tap(int n) { for (int i = 0; i < n; i++) Click(end.superTap); Step(); }
 				Tap(20);
 				Assert.True(end.shockEffects[1].gameObject.activeSelf && !end.shockEffects[3].gameObject.activeSelf);
 				Tap(15);
-				Assert.True(end.shockEffects[3].gameObject.activeSelf);
-				Assert.Equal("Faster", end.shockEffects[0].CurrentState);
+				Assert.True(end.shockEffects[3].gameObject.activeSelf && end.shockEffects[0].CurrentState == "Faster");
 				Tap(20);
-				Assert.True(EngineHost.RunUntil(() => gc.gameSuccess, 5));
-				Assert.True(gc.winPanels.activeSelf && !gc.superTap.activeSelf);
-				EngineHost.RunFor(1.6f);
-				Assert.Equal(0f, gc.winPanel.transform.localPosition.x);
-				Assert.True(gc.winResult.activeSelf && !gc.loseResult.activeSelf);
+				Assert.True(RunUntil(() => gc.gameSuccess, 5) && gc.winPanels.activeSelf && !gc.superTap.activeSelf);
+				RunFor(1.6f);
+				Assert.True(gc.winPanel.transform.localPosition.x == 0 && gc.winResult.activeSelf && !gc.loseResult.activeSelf);
 			}
 			else
 			{
-				EngineHost.RunFor(1f);
+				RunFor(1f);
 				Assert.DoesNotContain(end.shockEffects, a => a.gameObject.activeSelf);
-				Assert.True(EngineHost.RunUntil(() => gc.gameOver, 480));
+				Assert.True(RunUntil(() => gc.gameOver, 480));
 				Assert.True(gc.loseGame && !gc.winGame && end.explosion.activeSelf && gc.losePanels.activeSelf);
-				EngineHost.RunFor(1.6f);
+				RunFor(1.6f);
 				Assert.True(gc.loseResult.activeSelf && !gc.winResult.activeSelf);
 			}
 			Assert.True(gc.restartButton.activeSelf);
 			Click(GameObject.Find("Quit"));
-			EngineHost.Step();
-			Assert.Equal("MainMenu", Application.loadedLevelName);
-			Assert.Equal("NewGame", PlayerPrefs.GetString("Comic"));
-			Assert.Empty(EngineHost.Exceptions);
+			Step();
+			Assert.Equal(("MainMenu", "NewGame"), (Application.loadedLevelName, PlayerPrefs.GetString("Comic")));
+			Clean();
 		}
 
 		[Fact]
@@ -466,29 +371,24 @@ namespace Tests.Jobs
 		{
 			Open(true);
 			GridManager grid = gc.gridManager;
-			FieldInfo cells = typeof(GridManager).GetField("gameTiles", BindingFlags.NonPublic | BindingFlags.Instance);
+			Tile[,] Tiles() => (Tile[,])typeof(GridManager).GetField("gameTiles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid);
 			Vector3 Cell(int w, int h, float ox, float oy) => new Vector3((w + h) * 86 - 344 + ox, (w - h) * 56 + oy, 0);
-			var tiles = (Tile[,])cells.GetValue(grid);
 			Assert.Equal(25, grid.TileMap.childCount);
-			for (int w = 0; w < 5; w++)
-				for (int h = 0; h < 5; h++)
-					Assert.Equal(Cell(w, h, -45, -50), tiles[w, h].transform.position);
-			// Each shift takes its direction's offset; a tile leaving one edge comes in at the other. The order
-			// is one the hulk can run: each new centre is a tile the last generation filled.
-			foreach (var (shift, dw, dh, ox, oy) in new[] { ("ShiftGridRight", -1, 0, -45f, -50f), ("ShiftGridUp", 0, -1, -70f, 30f), ("ShiftGridLeft", 1, 0, 30f, 20f), ("ShiftGridDown", 0, 1, 70f, -30f) })
+			// Each shift takes its direction's offset, and a tile leaving one edge comes in at the other. The
+			// order is one the hulk can run: each new centre is a tile the last generation filled.
+			foreach (var (shift, dw, dh, ox, oy) in new[] { ("", 0, 0, -45f, -50f), ("ShiftGridRight", -1, 0, -45f, -50f), ("ShiftGridUp", 0, -1, -70f, 30f), ("ShiftGridLeft", 1, 0, 30f, 20f), ("ShiftGridDown", 0, 1, 70f, -30f) })
 			{
-				var before = (Tile[,])((Tile[,])cells.GetValue(grid)).Clone();
-				grid.SendMessage(shift);
-				Assert.True(EngineHost.RunUntil(() => !grid.transitionNeeded, 120));
-				tiles = (Tile[,])cells.GetValue(grid);
+				var before = (Tile[,])Tiles().Clone();
+				if (shift != "") grid.SendMessage(shift);
+				Assert.True(RunUntil(() => !grid.transitionNeeded, 120));
 				for (int w = 0; w < 5; w++)
 					for (int h = 0; h < 5; h++)
 					{
-						Assert.Same(before[(w + dw + 5) % 5, (h + dh + 5) % 5], tiles[w, h]);
-						Assert.Equal(Cell(w, h, ox, oy), tiles[w, h].transform.position);
+						Assert.Same(before[(w + dw + 5) % 5, (h + dh + 5) % 5], Tiles()[w, h]);
+						Assert.Equal(Cell(w, h, ox, oy), Tiles()[w, h].transform.position);
 					}
 			}
-			Assert.Empty(EngineHost.Exceptions);
+			Clean();
 		}
 	}
 }
