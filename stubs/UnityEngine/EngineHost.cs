@@ -538,6 +538,8 @@ namespace UnityEngine
 				case null: return null;
 				case string _: return v;
 				case Object o: return map.TryGetValue(o, out Object m) ? m : o;
+				// A listener on an object of the cloned hierarchy is pointed at its clone, as a persistent listener is.
+				case Delegate d when d.Target is Object target && map.TryGetValue(target, out Object nt): return Delegate.CreateDelegate(d.GetType(), nt, d.Method);
 				case Array a:
 					if (a.GetType().GetElementType().IsPrimitive) return a.Clone();
 					var na = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
