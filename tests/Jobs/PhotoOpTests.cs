@@ -81,9 +81,10 @@ namespace Tests.Jobs
 			return op;
 		}
 
-		static Op Open(L market, string from = "MainMenu")
+		static Op Open(L market, string from = "MainMenu", CharacterNavManager.CHARACTER picked = CharacterNavManager.CHARACTER.HAWKEYE)
 		{
 			DiscoverTests.LaunchAs(market);
+			CharacterNavManager.SetSelectedCharacter(picked);
 			GalleniaCache.lastLevel = from;
 			EngineHost.ScreenWidth = 240; EngineHost.ScreenHeight = 320;
 			Op op = null;
@@ -187,8 +188,7 @@ namespace Tests.Jobs
 		[Fact]
 		public void NoHeroSwitchWhileAPhotoShows_UnreleasedPopupGivesTheReleaseDay()
 		{
-			CharacterNavManager.SetSelectedCharacter(CharacterNavManager.CHARACTER.THOR);
-			Op op = Open(L.US, "Characters");
+			Op op = Open(L.US, "Characters", CharacterNavManager.CHARACTER.THOR);
 			Assert.True(op.Selected("Thor") && !op.Selected("Hawkeye"));
 			op.Track("Hawkeye2D", true); // a 2D marker shows the selected hero
 			op.M.PressedTakeImageButton();
