@@ -4,8 +4,9 @@
 // without the field does not match) and sorts them by the OrderBy field (ascending; missing and null
 // first, then numbers, then strings by ordinal, then bools; equal rows keep their file order).
 // A missing class file gives no rows. Queries are immutable: each call returns a new query.
-// FindAsync reads the file on a pool thread, so its task finishes off the main thread; a missing data
-// folder setting or an unreadable file faults the task.
+// FindAsync reads the file on a pool thread (through the engine stand-in, which counts work off the main
+// thread), so its task finishes off the main thread; a missing data folder setting or an unreadable
+// file faults the task.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -60,7 +61,7 @@ namespace Parse
             {
                 return Task.FromException<IEnumerable<T>>(e);
             }
-            return Task.Run(() => Find(folder));
+            return UnityEngine.EngineHost.OffMainThread(() => Find(folder));
         }
 
         private IEnumerable<T> Find(string folder)

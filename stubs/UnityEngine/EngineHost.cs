@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -437,16 +438,30 @@ namespace UnityEngine
 
 		public static void Step(int frames) { for (int i = 0; i < frames; i++) Step(); }
 		public static void RunFor(float seconds) { float end = Time.realtimeSinceStartup + seconds; while (Time.realtimeSinceStartup < end - 1e-6f) Step(); }
-		/// <summary>Steps frames until the condition holds (checked before each frame); false once maxFrames have
-		/// passed and at least five seconds of real time, so that work off the main thread (downloads, queries) can end.</summary>
+		// ---- Work off the main thread ----
+		static int pendingWork;
+
+		/// <summary>Runs work on a pool thread (a download, a backend query), counted so that RunUntil lets it progress.</summary>
+		public static Task<T> OffMainThread<T>(Func<T> work)
+		{
+			System.Threading.Interlocked.Increment(ref pendingWork);
+			return Task.Run(() => { try { return work(); } finally { System.Threading.Interlocked.Decrement(ref pendingWork); } });
+		}
+		public static Task OffMainThread(Action work) => OffMainThread<bool>(() => { work(); return true; });
+
+		/// <summary>Steps frames until the condition holds (checked before each frame). While work runs off the main
+		/// thread, a frame takes at least FrameStep of real time, so simulated time runs no faster than that work.
+		/// False once maxFrames have passed and at least five seconds of real time.</summary>
 		public static bool RunUntil(Func<bool> condition, int maxFrames = 6000)
 		{
 			var clock = System.Diagnostics.Stopwatch.StartNew();
 			for (int i = 0; i < maxFrames || clock.ElapsedMilliseconds < 5000; i++)
 			{
 				if (condition()) return true;
+				long frameStart = clock.ElapsedMilliseconds;
 				Step();
-				if (WWW.Pending > 0 || frameCount % 4 == 0) System.Threading.Thread.Sleep(1);
+				while (pendingWork > 0 && clock.ElapsedMilliseconds - frameStart < FrameStep * 1000f) System.Threading.Thread.Sleep(1);
+				if (frameCount % 4 == 0) System.Threading.Thread.Sleep(1);
 			}
 			return condition();
 		}

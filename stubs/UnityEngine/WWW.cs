@@ -37,22 +37,13 @@ namespace UnityEngine
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
-			Run(() => Fetch(postData, headers));
+			EngineHost.OffMainThread(() => Fetch(postData, headers));
 		}
 		WWW(string url, int version)
 		{
 			this.url = url;
 			bundleVersion = version;
-			Run(() => FetchCached(version));
-		}
-
-		static int pending;
-		/// <summary>Requests still running off the main thread (EngineHost.RunUntil lets them progress).</summary>
-		internal static int Pending => pending;
-		static void Run(Action work)
-		{
-			System.Threading.Interlocked.Increment(ref pending);
-			Task.Run(() => { try { work(); } finally { System.Threading.Interlocked.Decrement(ref pending); } });
+			EngineHost.OffMainThread(() => FetchCached(version));
 		}
 
 		public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url, version);
