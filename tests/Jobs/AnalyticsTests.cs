@@ -22,7 +22,6 @@ namespace Tests.Jobs
 		public void EventsAndTimedPairLoggedThroughMetrics_ShareReportedBack_PauseRestartsSession()
 		{
 			AppHost.Fresh();
-			FlurryAndroid.Calls.Clear();
 			GameObject button = null;
 			EngineHost.Scenes["MainMenu"] = () =>
 			{

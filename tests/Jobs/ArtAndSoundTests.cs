@@ -38,7 +38,6 @@ namespace Tests.Jobs
 		static GalleniaCache Launched(HERO selected, bool online = true)
 		{
 			EngineHost.Reachability = online ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
-			GalleniaCache.cacheIsDone = false;
 			CharacterNavManager.SetSelectedCharacter(selected);
 			AppHost.Launch();
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MainMenu", 300));

@@ -59,7 +59,6 @@ namespace Tests.Jobs
 		{
 			AppHost.Launch();
 			Assert.True(Until(() => Application.loadedLevelName == "MainMenu"));
-			GalleniaCache.cacheIsDone = false; // a new process
 			EngineHost.Scenes["Characters"] = Build;
 			Application.LoadLevel("Characters");
 			Assert.True(Until(() => nav != null && GalleniaCache.cacheIsDone));

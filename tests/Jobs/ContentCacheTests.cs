@@ -62,8 +62,6 @@ namespace Tests.Jobs
 		void Launch(string data, NetworkReachability net = NetworkReachability.ReachableViaLocalAreaNetwork)
 		{
 			EngineHost.Reachability = net;
-			GalleniaCache.cacheIsDone = false;
-			GalleniaCache.corruptAvengersAllClear = true;
 			ParseClient.DataFolder = data;
 			AppHost.Launch();
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MainMenu", 300));

@@ -21,9 +21,7 @@ namespace Tests.Jobs
 			AppHost.Launch();
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MainMenu", 300));
 			SetLocale(locale);
-			GalleniaCache.SecretReleaseEnable = false;
 			GalleniaCache.lastLevel = "MainMenu";
-			DiscoverManagerAUS.alternateSelection = DiscoverManagerAUS.ALT_UNLOCK.ALLCHARACTERS;
 		}
 
 		// A popup as the scene holds it: a canvas with a localized body, hero image, banner, arrows, sprites.

@@ -21,9 +21,6 @@ namespace Tests.Jobs
 		{
 			server?.Dispose();
 			Parse.ParseClient.DataFolder = null;
-			GalleniaCache.SecretReleaseEnable = false;
-			GalleniaCache.cacheIsDone = false;
-			GalleniaCache.lastLevel = "Initialization";
 		}
 
 		static GameObject Go(string name, Transform parent = null, bool active = true)
@@ -100,7 +97,6 @@ namespace Tests.Jobs
 				Parse.ParseClient.DataFolder = AppHost.NewFolder("parse");
 			}
 			else AppHost.Relaunch();
-			GalleniaCache.cacheIsDone = false;
 			EngineHost.MapHosts(server.BaseUrl, "bundles.example");
 			EngineHost.Scenes["MainMenu"] = BuildMenu;
 			EngineHost.Scenes["Comic"] = () =>

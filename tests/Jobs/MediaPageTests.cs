@@ -114,9 +114,7 @@ namespace Tests.Jobs
 		static string Fresh(string backend)
 		{
 			string persistent = AppHost.Fresh();
-			GalleniaCache.cacheIsDone = false; // a plain static bool, not cleared by AppHost
 			ParseClient.DataFolder = backend;
-			EtceteraAndroid.Calls.Clear();
 			return persistent;
 		}
 

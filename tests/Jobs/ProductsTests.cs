@@ -104,7 +104,6 @@ namespace Tests.Jobs
 			ProductsLoader loader = null;
 			EngineHost.Scenes["Characters"] = () => { GalleniaCache cache = GalleniaCache.Instance; loader = Products(); };
 			CharacterNavManager.SetSelectedCharacter(CharacterNavManager.CHARACTER.THOR);
-			GalleniaCache.cacheIsDone = false;
 			Application.LoadLevel("Characters");
 			Assert.True(Until(() => loader != null && loader.itemScriptPool.Count == 3 && loader.itemScriptPool.All(p => p.image.sprite != null)));
 			Assert.Contains("GET /api/topic/avengers-thor", server.Requests);

@@ -103,7 +103,6 @@ namespace Tests.Jobs
 		static void Launch()
 		{
 			AppHost.Fresh();
-			GalleniaCache.SecretReleaseEnable = false; // a plain static bool, not cleared by AppHost
 			builds = 0;
 			EngineHost.Scenes["360VR"] = () => BuildExperience();
 			AppHost.Launch();
