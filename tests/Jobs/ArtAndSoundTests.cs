@@ -134,19 +134,7 @@ namespace Tests.Jobs
 		static string[] Clips(SoundClipsLoader s) => s.scriptPool.Where(i => i.gameObject.activeSelf).Select(i => i.source.clip == null ? "" : i.source.clip.name).ToArray();
 		static bool Shows(ArtLoader art, SoundClipsLoader s, int[] thumbs, string[] clips) => Shown(art).SequenceEqual(thumbs) && Clips(s).SequenceEqual(clips);
 
-		// Frames until the condition holds; the file reads and queries finish on other threads, so this
-		// waits in real time too (up to 20 s).
-		static bool Wait(System.Func<bool> condition)
-		{
-			var clock = System.Diagnostics.Stopwatch.StartNew();
-			while (!condition())
-			{
-				if (clock.Elapsed.TotalSeconds > 20) return false;
-				EngineHost.Step();
-				System.Threading.Thread.Sleep(1);
-			}
-			return true;
-		}
+		static bool Wait(System.Func<bool> condition) => EngineHost.RunUntil(condition, 20000);
 
 		[Fact]
 		public void FlaggedHeroDownloadsThenShowsArtAndSounds_OpensPlaysAndShares()

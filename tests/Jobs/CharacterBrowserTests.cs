@@ -64,8 +64,7 @@ namespace Tests.Jobs
 			Assert.True(Until(() => nav != null && GalleniaCache.cacheIsDone));
 		}
 
-		// Frames paced at 4 ms so that the pool threads (queries, file reads) keep up on a busy machine.
-		static bool Until(System.Func<bool> done) { for (int i = 0; i < 3000 && !done(); i++) { EngineHost.Step(); System.Threading.Thread.Sleep(4); } return done(); }
+		static bool Until(System.Func<bool> done) => EngineHost.RunUntil(done, 3000);
 		void Pick(CHARACTER hero) => ExecuteEvents.Execute(nav.toggles[(int)hero].gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 		int[] Widths() => new[] { nav.charImage1, nav.charImage2, nav.charImage3 }.Select(i => i.sprite?.texture.width ?? 0).ToArray();
 		static bool On(GameObject[] gos, CHARACTER c) => gos[(int)c].activeSelf;

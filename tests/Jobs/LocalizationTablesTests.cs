@@ -34,10 +34,7 @@ namespace Tests.Jobs
 			ParseDataInitializer step = AppHost.Add<ParseDataInitializer>("ParseDataInitializer");
 			step.locale = LocalizationManager.LOCALE.US;
 			step.updateLanguageFiles = true;
-			// The queries finish on pool threads, so frames are stepped in real time too.
-			var clock = System.Diagnostics.Stopwatch.StartNew();
-			while (!AppHost.LogHas("DONE INITIALIZATION") && clock.ElapsedMilliseconds < 15000) { EngineHost.Step(); System.Threading.Thread.Sleep(2); }
-			Assert.True(AppHost.LogHas("DONE INITIALIZATION"));
+			Assert.True(EngineHost.RunUntil(() => AppHost.LogHas("DONE INITIALIZATION"), 15000));
 			Assert.Empty(EngineHost.Exceptions);
 			return streaming;
 		}

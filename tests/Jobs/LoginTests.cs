@@ -44,7 +44,7 @@ namespace Tests.Jobs
 			go.SetActive(true);
 		}
 
-		bool Until(System.Func<bool> done) { for (int i = 0; i < 3000 && !done(); i++) { EngineHost.Step(); System.Threading.Thread.Sleep(2); } return done(); }
+		static bool Until(System.Func<bool> done) => EngineHost.RunUntil(done, 3000);
 		bool Answered() => login == null || ErrorFields.Any(f => Error(f) != "");
 
 		void Register(string name, string email, string password, bool subscribe = false)

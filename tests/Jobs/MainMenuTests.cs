@@ -107,14 +107,7 @@ namespace Tests.Jobs
 				o.gameObject.SetActive(true);
 			};
 			AppHost.Launch();
-			// The unpack and the backend's queries finish off the main thread, in real time.
-			var clock = System.Diagnostics.Stopwatch.StartNew();
-			while (!(Application.loadedLevelName == "MainMenu" && GalleniaCache.cacheIsDone) && clock.Elapsed.TotalSeconds < 30)
-			{
-				EngineHost.Step();
-				System.Threading.Thread.Sleep(1);
-			}
-			Assert.True(Application.loadedLevelName == "MainMenu" && GalleniaCache.cacheIsDone);
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MainMenu" && GalleniaCache.cacheIsDone, 30000));
 		}
 
 		static DownloadPopupController Prompt() => UnityEngine.Object.FindObjectOfType<DownloadPopupController>();

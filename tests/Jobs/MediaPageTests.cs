@@ -123,18 +123,7 @@ namespace Tests.Jobs
 		static int[] Thumbs(Page p) => new[] { Shown(p.gallery.scriptPool, i => i.image), Shown(p.bts.scriptPool, i => i.image),
 			Shown(p.trailers.scriptPool, i => i.image), Shown(p.interviews.scriptPool, i => i.image) };
 
-		// Steps frames until the condition holds, giving the off-thread queries and reads real time (up to 30 s).
-		static bool Until(System.Func<bool> condition)
-		{
-			var clock = System.Diagnostics.Stopwatch.StartNew();
-			while (!condition())
-			{
-				if (clock.Elapsed.TotalSeconds > 30) return false;
-				EngineHost.Step();
-				System.Threading.Thread.Sleep(1);
-			}
-			return true;
-		}
+		static bool Until(System.Func<bool> condition) => EngineHost.RunUntil(condition, 30000);
 
 		static int Downloads() => EngineHost.Log.Count(l => l.StartsWith("Finished Writing"));
 

@@ -86,13 +86,7 @@ namespace Tests.Jobs
 			return loader;
 		}
 
-		// Frames stepped in real time too: the WWW and the server answer on pool threads.
-		static bool Until(System.Func<bool> condition)
-		{
-			var clock = System.Diagnostics.Stopwatch.StartNew();
-			while (!condition() && clock.ElapsedMilliseconds < 15000) { EngineHost.Step(); System.Threading.Thread.Sleep(2); }
-			return condition();
-		}
+		static bool Until(System.Func<bool> condition) => EngineHost.RunUntil(condition, 15000);
 
 		static void Click(Component c) => ExecuteEvents.Execute(c.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 

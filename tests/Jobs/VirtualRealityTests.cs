@@ -106,9 +106,7 @@ namespace Tests.Jobs
 			builds = 0;
 			EngineHost.Scenes["360VR"] = () => BuildExperience();
 			AppHost.Launch();
-			var clock = System.Diagnostics.Stopwatch.StartNew(); // the unpack reads off the main thread: real time
-			while (Application.loadedLevelName != "MainMenu" && clock.Elapsed.TotalSeconds < 30) { EngineHost.Step(); System.Threading.Thread.Sleep(1); }
-			Assert.Equal("MainMenu", Application.loadedLevelName);
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MainMenu", 300));
 		}
 
 		[Fact]
