@@ -8,30 +8,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>One recorded call of the plug-in.</summary>
-public sealed class EtceteraCall
-{
-    public EtceteraCall(string method, object[] args)
-    {
-        Method = method;
-        Args = args;
-    }
-
-    public string Method { get; private set; }
-
-    public object[] Args { get; private set; }
-
-    public override string ToString()
-    {
-        List<string> parts = new List<string>();
-        foreach (object arg in Args)
-        {
-            parts.Add(arg is string ? "\"" + arg + "\"" : Convert.ToString(arg, System.Globalization.CultureInfo.InvariantCulture));
-        }
-        return Method + "(" + string.Join(", ", parts) + ")";
-    }
-}
-
 /// <summary>An alert shown by showAlert and not yet answered.</summary>
 public sealed class EtceteraAlert
 {
@@ -57,7 +33,7 @@ public static class EtceteraAndroid
     private static readonly object Gate = new object();
 
     /// <summary>Every call so far, oldest first. The host's part may Clear it.</summary>
-    public static readonly List<EtceteraCall> Calls = new List<EtceteraCall>();
+    public static readonly List<RecordedCall> Calls = new List<RecordedCall>();
 
     public static void showWebView(string url)
     {
@@ -87,7 +63,7 @@ public static class EtceteraAndroid
 
     private static void Record(string method, params object[] args)
     {
-        EtceteraCall call = new EtceteraCall(method, args);
+        RecordedCall call = new RecordedCall(method, args);
         lock (Gate)
         {
             Calls.Add(call);

@@ -4,36 +4,12 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>One recorded call of the analytics plug-in.</summary>
-public sealed class FlurryCall
-{
-    public FlurryCall(string method, object[] args)
-    {
-        Method = method;
-        Args = args;
-    }
-
-    public string Method { get; private set; }
-
-    public object[] Args { get; private set; }
-
-    public override string ToString()
-    {
-        List<string> parts = new List<string>();
-        foreach (object arg in Args)
-        {
-            parts.Add(arg is string ? "\"" + arg + "\"" : Convert.ToString(arg, System.Globalization.CultureInfo.InvariantCulture));
-        }
-        return Method + "(" + string.Join(", ", parts) + ")";
-    }
-}
-
 public static class FlurryAndroid
 {
     private static readonly object Gate = new object();
 
     /// <summary>Every call so far, oldest first. The host's part may Clear it.</summary>
-    public static readonly List<FlurryCall> Calls = new List<FlurryCall>();
+    public static readonly List<RecordedCall> Calls = new List<RecordedCall>();
 
     public static void setContinueSessionMillis(long milliseconds)
     {
@@ -57,7 +33,7 @@ public static class FlurryAndroid
 
     private static void Record(string method, params object[] args)
     {
-        FlurryCall call = new FlurryCall(method, args);
+        RecordedCall call = new RecordedCall(method, args);
         lock (Gate)
         {
             Calls.Add(call);

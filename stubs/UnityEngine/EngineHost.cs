@@ -575,4 +575,14 @@ namespace UnityEngine
 			return copy;
 		}
 	}
+
+	/// <summary>Not an engine API: one call recorded by a plug-in stand-in (the native dialogs, the analytics service).</summary>
+	public sealed class RecordedCall
+	{
+		public RecordedCall(string method, object[] args) { Method = method; Args = args; }
+		public string Method { get; }
+		public object[] Args { get; }
+		public override string ToString() =>
+			Method + "(" + string.Join(", ", Args.Select(a => a is string ? "\"" + a + "\"" : Convert.ToString(a, System.Globalization.CultureInfo.InvariantCulture))) + ")";
+	}
 }

@@ -160,7 +160,7 @@ namespace Tests.Jobs
 			Assert.Same(Spinner, item.fullImage.sprite);
 
 			item.ShareItem();
-			EtceteraCall save = EtceteraAndroid.Calls.Last(c => c.Method == "saveImageToGallery");
+			RecordedCall save = EtceteraAndroid.Calls.Last(c => c.Method == "saveImageToGallery");
 			Assert.Equal(new object[] { persistent, "CharacterArt/HAWKEYE/h2.png" }, save.Args);
 			var share = AndroidJavaObject.Calls.Last(c => c.method == "Present_SharingMenu_WithPictureAndText");
 			Assert.Equal(new object[] { Path.Combine(persistent, "CharacterArt/HAWKEYE/h2.png"), "Check out this character art.", "Shared from the companion app" }, share.args);
@@ -169,7 +169,7 @@ namespace Tests.Jobs
 			clip.OpenItem();
 			Assert.True(clip.source.isPlaying);
 			clip.ShareItem();
-			EtceteraCall mail = EtceteraAndroid.Calls.Last(c => c.Method == "showEmailComposer");
+			RecordedCall mail = EtceteraAndroid.Calls.Last(c => c.Method == "showEmailComposer");
 			Assert.Equal(new object[] { "", "Shared from the companion app", "Listen to this sound clip.", false, Path.Combine(persistent, "SoundClips/HAWKEYE/hawk2.m4r") }, mail.Args);
 			Assert.Empty(EngineHost.Exceptions);
 		}

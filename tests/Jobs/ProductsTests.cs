@@ -152,7 +152,7 @@ namespace Tests.Jobs
 
 			EtceteraAndroid.Calls.Clear();
 			listed.ShareWishlist();
-			EtceteraCall mail = Assert.Single(EtceteraAndroid.Calls);
+			RecordedCall mail = Assert.Single(EtceteraAndroid.Calls);
 			Assert.Equal(new object[] { "", "My Avengers Wishlist", "<p/><a href='http://x/A'>A<br/>$A</a><p/><a href='http://x/C'>C<br/>$C</a>", true }, mail.Args);
 
 			Click(listed.itemScriptPool[0].favToggle);
