@@ -567,8 +567,8 @@ namespace UnityEngine
 			}
 			Type t = v.GetType();
 			if (t.IsPrimitive || t.IsEnum || depth > 8 || !t.IsSerializable || typeof(Delegate).IsAssignableFrom(t)) return v;
-			object copy = t.IsValueType ? v : RuntimeHelpers.GetUninitializedObject(t);
 			if (t.IsValueType && !t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(f => !f.FieldType.IsValueType)) return v;
+			object copy = t.IsValueType ? v : RuntimeHelpers.GetUninitializedObject(t);
 			for (Type x = t; x != null && x != typeof(object); x = x.BaseType)
 				foreach (FieldInfo f in x.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					f.SetValue(copy, Remap(f.GetValue(v), map, depth + 1));

@@ -141,7 +141,7 @@ namespace UnityEngine
 		}
 
 		public string error => done ? err : null;
-		public byte[] bytes => done && err == null ? data ?? Array.Empty<byte>() : (done ? data ?? Array.Empty<byte>() : Array.Empty<byte>());
+		public byte[] bytes => done && data != null ? data : Array.Empty<byte>();
 		public string text
 		{
 			get
