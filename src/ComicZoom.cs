@@ -16,6 +16,7 @@ public class ComicZoom : MonoBehaviour, IEventSystemHandler, IDragHandler, IBegi
     {
         if (objectBeingDragged == this.gameObject && zoomed)
         {
+            this.gameObject.transform.position = startingPostion + (Vector3)(eventData.position - eventData.pressPosition);
         }
     }
 

@@ -307,7 +307,7 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
-		public void SnapDragSnapsToWholePanels_AndZoomsOnADoubleTapOnceReady()
+		public void SnapDragSnapsToWholePanels_AndAPageZoomsOnADoubleTapAndFollowsTheDrag()
 		{
 			Open(true);
 			var sd = gc.comicReader.GetComponent<SnapDrag>();
@@ -325,6 +325,17 @@ namespace Tests.Jobs
 			var zoom = sd.comicLayouts[0].GetComponent<ComicZoom>();
 			zoom.SendMessage("OnTap", new TapGesture(2));
 			Assert.True(zoom.zoomed && zoom.transform.localScale == new Vector3(2, 2, 1));
+			Vector3 DragPage()
+			{
+				var (at, data) = (zoom.transform.position, new PointerEventData(null) { pressPosition = new Vector2(500, 400), position = new Vector2(560, 370) });
+				ExecuteEvents.Execute(zoom.gameObject, data, ExecuteEvents.beginDragHandler);
+				ExecuteEvents.Execute(zoom.gameObject, data, ExecuteEvents.dragHandler);
+				ExecuteEvents.Execute(zoom.gameObject, data, ExecuteEvents.endDragHandler);
+				return zoom.transform.position - at;
+			}
+			Assert.True(DragPage() == new Vector3(60, -30, 0));
+			zoom.SendMessage("OnTap", new TapGesture(2));
+			Assert.True(DragPage() == Vector3.zero);
 		}
 
 		[Theory]
