@@ -147,12 +147,10 @@ public class ArtLoader : MonoBehaviour
 				SetCharacterNoArt ("HAWKEYE");
 			}
 		} else if (galleryType == GALLERY_TYPE.GALLERY || galleryType == GALLERY_TYPE.BTS) {
-			string imagePath = Application.persistentDataPath + "/" + galleryType.ToString () + "/AVENGERS";
+			string imagePath = Application.persistentDataPath + (galleryType == GALLERY_TYPE.GALLERY ? "/Gallery" : "/BehindScenes") + "/AVENGERS";
 			if (Directory.Exists(imagePath))
 			{
-				// This passes "GALLERY" or "BTS" as the character name, and the later Enum.Parse
-				// needs a CHARACTER with that name.
-				SetCharacterArt (galleryType.ToString ());
+				SetCharacterArt ("AVENGERS");
 			}
 		}
 	}

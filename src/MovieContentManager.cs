@@ -31,7 +31,7 @@ public class MovieContentManager : MonoBehaviour
         }
 
         //Check if there's any data connection
-        if((GalleniaCache.cacheStatus == GalleniaCache.STATUS.OFFLINE) && (!System.IO.Directory.Exists(Application.persistentDataPath + "/Avengers")))
+        if((GalleniaCache.cacheStatus == GalleniaCache.STATUS.OFFLINE) && (!System.IO.Directory.Exists(Application.persistentDataPath + "/Gallery/AVENGERS")))
         {
             scroller.enabled = false;
             GameObject go = Instantiate(dataConnectionPrefab) as GameObject;

@@ -50,6 +50,12 @@ namespace Tests.Jobs
 			var p = new Page();
 			var panel = new GameObject("Panel");
 			var content = Rect("Content", panel.transform);
+			// The loaders subscribe in their Start to the event that MovieContentManager raises in its own Start
+			// (at once when offline), so the scene runs them first (a script execution order).
+			p.gallery = Art(ArtLoader.GALLERY_TYPE.GALLERY);
+			p.bts = Art(ArtLoader.GALLERY_TYPE.BTS);
+			p.trailers = Video(VideoLoader.GALLERY_TYPE.TRAILER);
+			p.interviews = Video(VideoLoader.GALLERY_TYPE.INTERVIEW);
 			p.manager = AppHost.Add<MovieContentManager>("MovieContentManager");
 			p.manager.scroller = AppHost.Add<ScrollRect>("Scroller", panel.transform);
 			p.manager.loadingGroup = new GameObject("Loading");
@@ -88,10 +94,6 @@ namespace Tests.Jobs
 				video.itemPrefab = item.gameObject;
 				return video;
 			}
-			p.gallery = Art(ArtLoader.GALLERY_TYPE.GALLERY);
-			p.bts = Art(ArtLoader.GALLERY_TYPE.BTS);
-			p.trailers = Video(VideoLoader.GALLERY_TYPE.TRAILER);
-			p.interviews = Video(VideoLoader.GALLERY_TYPE.INTERVIEW);
 			return p;
 		}
 
@@ -128,7 +130,7 @@ namespace Tests.Jobs
 		static int Downloads() => EngineHost.Log.Count(l => l.StartsWith("Finished Writing"));
 
 		[Fact]
-		public void PageDownloadsSectionsFillsGalleriesAndVideos_OpensVideo_SecondVisitReadsStorage()
+		public void PageDownloadsSectionsFillsGalleriesAndVideos_OpensVideo_LaterVisitsReadStorageOnlineAndOffline()
 		{
 			Fresh(Backend(1));
 			Page page = Visit();
@@ -155,6 +157,15 @@ namespace Tests.Jobs
 			page = Visit(launch: false);
 			Assert.True(Until(() => Thumbs(page).SequenceEqual(new[] { 2, 1, 2, 1 })));
 			Assert.Equal(4, Downloads());
+			Assert.Empty(EngineHost.Exceptions);
+
+			// Offline on the same device: what the cache stored fills the page, with no popup.
+			AppHost.Relaunch();
+			EngineHost.Reachability = NetworkReachability.NotReachable;
+			page = Visit();
+			Assert.True(Until(() => Thumbs(page).SequenceEqual(new[] { 2, 1, 2, 1 })));
+			Assert.True(page.manager.scroller.enabled && !page.manager.loadingGroup.activeSelf);
+			Assert.Null(GameObject.Find("DataConnection(Clone)"));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
