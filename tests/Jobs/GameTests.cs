@@ -165,12 +165,16 @@ namespace Tests.Jobs
 			Load();
 		}
 
+		static void Drag(GameObject target, PointerEventData data)
+		{
+			ExecuteEvents.Execute(target, data, ExecuteEvents.beginDragHandler);
+			ExecuteEvents.Execute(target, data, ExecuteEvents.dragHandler);
+			ExecuteEvents.Execute(target, data, ExecuteEvents.endDragHandler);
+		}
+
 		static float Drag(float dx)
 		{
-			var data = new PointerEventData(null) { delta = new Vector2(dx, 0) };
-			ExecuteEvents.Execute(gc.comicReader, data, ExecuteEvents.beginDragHandler);
-			ExecuteEvents.Execute(gc.comicReader, data, ExecuteEvents.dragHandler);
-			ExecuteEvents.Execute(gc.comicReader, data, ExecuteEvents.endDragHandler);
+			Drag(gc.comicReader, new PointerEventData(null) { delta = new Vector2(dx, 0) });
 			RunFor(0.6f);
 			return gc.comicPanels.localPosition.x;
 		}
@@ -327,10 +331,8 @@ namespace Tests.Jobs
 			Assert.True(zoom.zoomed && zoom.transform.localScale == new Vector3(2, 2, 1));
 			Vector3 DragPage()
 			{
-				var (at, data) = (zoom.transform.position, new PointerEventData(null) { pressPosition = new Vector2(500, 400), position = new Vector2(560, 370) });
-				ExecuteEvents.Execute(zoom.gameObject, data, ExecuteEvents.beginDragHandler);
-				ExecuteEvents.Execute(zoom.gameObject, data, ExecuteEvents.dragHandler);
-				ExecuteEvents.Execute(zoom.gameObject, data, ExecuteEvents.endDragHandler);
+				Vector3 at = zoom.transform.position;
+				Drag(zoom.gameObject, new PointerEventData(null) { pressPosition = new Vector2(500, 400), position = new Vector2(560, 370) });
 				return zoom.transform.position - at;
 			}
 			Assert.True(DragPage() == new Vector3(60, -30, 0));
