@@ -58,6 +58,7 @@ public class GalleniaXMLRPCCommunicator : MonoBehaviour
         {
             // _____ if an instance already exists - make this one off and destroy it
             DestroyImmediate( gameObject );
+            return;
         }// IF : SystemManagerInstance
 
         // _____ store the instance
@@ -70,7 +71,10 @@ public class GalleniaXMLRPCCommunicator : MonoBehaviour
 
     void OnDestroy()
     {
-        instance = null;
+        if( instance == this )
+        {
+            instance = null;
+        }// IF : this is the stored instance
     }// FUNC : OnDestroy
 
     // =========================
@@ -203,7 +207,7 @@ public class GalleniaXMLRPCCommunicator : MonoBehaviour
         
         if (www.error == null)
         {
-            if (www.text.Contains("fault"))
+            if (www.text.Contains("<fault>"))
             {
                 messageFromGallenia = errorMessageForTheErrorCodeFromTheXML(www.text);
 
@@ -216,11 +220,11 @@ public class GalleniaXMLRPCCommunicator : MonoBehaviour
             }
             else
             {
+                messageFromGallenia = "Success";
                 if (OnCompletionWithGalleniaConnection != null)
                 {
                     OnCompletionWithGalleniaConnection(true);
                 }// IF : anyone listening
-                messageFromGallenia = "Success";
                 gameObject.SendMessage("DestroyThisGameObject", SendMessageOptions.DontRequireReceiver);
             }
         }
@@ -235,6 +239,7 @@ public class GalleniaXMLRPCCommunicator : MonoBehaviour
 
         //Reset the value
         xmlRPCValue = string.Empty;
+        www.Dispose();
     }// FUNC : WaitForRequest
 
     private string grabTheFaultMessage( string _faultStringFromGallenia )

@@ -3,8 +3,8 @@
 //   add_user(struct{member_name, email_address, password[, reg_source, yes_to_lists]})
 //   fetch_user(string userNameOrEmail, string md5hex(password + userNameOrEmail))
 // Faults are <fault><value><struct> with faultCode as <int> (the client reads .../member/value/int) and
-// faultString as <string>. Success is a params response that never contains the word "fault", because the
-// client takes any reply whose text contains "fault" for a fault; so no user-given text is echoed back.
+// faultString as <string>. Success is a params response; the client takes a reply that holds a <fault>
+// element for a fault. No user-given text is echoed back.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -125,5 +125,27 @@ namespace Tests.Jobs
 			Assert.True(Until(() => login == null));
 			Assert.Empty(EngineHost.Exceptions);
 		}
+
+		[Fact]
+		public void SecondLoginObjectLeavesTheFirstInCharge_ReplySayingDefaultIsASuccess()
+		{
+			using var server = Server();
+			server.SignIn.AddUser("tester", "t@example.org", "secret");
+			Build();
+			var first = (rpc, login);
+			Build();
+			Assert.True(GalleniaXMLRPCCommunicator.Instance == first.rpc);
+			(rpc, login) = first;
+			LogIn("tester", "secret");
+			Assert.True(Until(() => login == null));
+
+			Build();
+			string reply = System.IO.Path.Combine(AppHost.NewFolder("rpc"), "reply.xml");
+			System.IO.File.WriteAllText(reply, "<methodResponse><params><param><value><string>default</string></value></param></params></methodResponse>");
+			var wait = typeof(GalleniaXMLRPCCommunicator).GetMethod("WaitForRequest", Any);
+			rpc.StartCoroutine((System.Collections.IEnumerator)wait.Invoke(rpc, new object[] { new WWW("file://" + reply) }));
+			Assert.True(Until(() => login == null || EngineHost.Exceptions.Any()));
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }
