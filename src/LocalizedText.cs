@@ -69,6 +69,9 @@ public class LocalizedText : MonoBehaviour
             case LocalizationManager.KEY_TYPE.BUTTONS:
                 text = LocalizationManager.Instance.GetStringForButton(stringKey);
                 break;
+            case LocalizationManager.KEY_TYPE.SHARE:
+                text = LocalizationManager.Instance.GetStringForShare(stringKey);
+                break;
 		}
 		label.text = text;
 	}

@@ -19,8 +19,10 @@ public class SAVirtualizer : MonoBehaviour
         vStreamingAssetsPath = Application.persistentDataPath + "/VStreamingAssets";
 
         Debug.Log("APK File is: " + Application.dataPath);
-        // The folder's existence alone marks setup as done; its contents are not checked.
-        if (Directory.Exists (vStreamingAssetsPath)) 
+        // A mark of the app version, written once unpacking is complete, marks setup as done; an
+        // unpack cut short or an earlier version's assets are unpacked again.
+        string unpackedMark = vStreamingAssetsPath + "/Unpacked_" + Application.version;
+        if (File.Exists (unpackedMark)) 
         {
             Debug.Log("Virtual Streaming Assets exists, skipping unpack.");
             return;
@@ -47,8 +49,8 @@ public class SAVirtualizer : MonoBehaviour
                             if(!e.FileName.StartsWith("assets/QCAR"))
                             {
                                 // Extract keeps the entry's path, so files land under
-                                // apkunpack/assets/.
-                                e.Extract(Application.persistentDataPath+"/apkunpack");
+                                // apkunpack/assets/; files left by an earlier run are overwritten.
+                                e.Extract(Application.persistentDataPath+"/apkunpack", ExtractExistingFileAction.OverwriteSilently);
                             }
                         }
                     }
@@ -57,6 +59,7 @@ public class SAVirtualizer : MonoBehaviour
                 string apkUnpack = Application.persistentDataPath+"/apkunpack/assets";
                 Directory.CreateDirectory(vStreamingAssetsPath);
                 Copy(apkUnpack, vStreamingAssetsPath);
+                File.WriteAllText(unpackedMark, string.Empty);
 
                 Debug.Log("Virtual Streaming Assets set up at: "+vStreamingAssetsPath);
             }

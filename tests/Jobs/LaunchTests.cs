@@ -33,5 +33,21 @@ namespace Tests.Jobs
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MainMenu", 300));
 			Assert.True(AppHost.LogHas("skipping unpack"));
 		}
+
+		[Fact]
+		public void UnpackCutShortAfterTheFolderWasMadeRunsAgain()
+		{
+			string persistent = AppHost.Fresh();
+			// The archive was extracted and the copy stopped after the first file.
+			foreach (string dir in new[] { "apkunpack/assets", "VStreamingAssets" })
+			{
+				Directory.CreateDirectory(Path.Combine(persistent, dir));
+				File.WriteAllText(Path.Combine(persistent, dir, "AppLocale.txt"), "US\n");
+			}
+			AppHost.Launch();
+			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MainMenu", 300));
+			Assert.True(File.Exists(Path.Combine(persistent, "VStreamingAssets", "Localization", "Buttons.txt")));
+			Assert.Empty(EngineHost.Exceptions);
+		}
 	}
 }
