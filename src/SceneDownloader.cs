@@ -128,6 +128,7 @@ public class SceneDownloader : MonoBehaviour
 
             if (continueDownload == -1)
             {
+                download.Dispose();
                 yield break;
             }
 
@@ -152,6 +153,7 @@ public class SceneDownloader : MonoBehaviour
             if (download.error != null)
             {
                 Debug.LogError(download.error);
+                download.Dispose();
                 yield break;
             }
 
@@ -164,11 +166,16 @@ public class SceneDownloader : MonoBehaviour
             PlayerPrefs.Save();
         }
 
-        // Reading assetBundle loads the bundle so that its scene can be loaded by name.
+        // Reading assetBundle loads the bundle so that its scene can be loaded by name. A cached
+        // bundle is read off the main thread as well, so the request is awaited first.
+        yield return download;
         AssetBundle bundle = download.assetBundle;
         if (additive)
         {
             yield return Application.LoadLevelAdditiveAsync(sceneName);
+            // The scene is in place, so its bundle and the request are released.
+            if (bundle != null) bundle.Unload(false);
+            download.Dispose();
         }
         else
         {

@@ -158,7 +158,14 @@ namespace UnityEngine
 		public AudioClip GetAudioClip(bool threeD, bool stream) => AudioClip.FromFile(url);
 		public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType) => AudioClip.FromFile(url);
 		public AudioClip audioClip => AudioClip.FromFile(url);
-		public AssetBundle assetBundle => done && err == null ? new AssetBundle(url, bundleVersion, data) : null;
+		public AssetBundle assetBundle
+		{
+			get
+			{
+				if (!done) Debug.LogError("You are trying to load data from a www stream which has not completed the download yet.\nYou need to yield the download or wait until isDone returns true.");
+				return done && err == null ? new AssetBundle(url, bundleVersion, data) : null;
+			}
+		}
 		public void Dispose() { }
 	}
 

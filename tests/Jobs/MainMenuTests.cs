@@ -151,6 +151,7 @@ namespace Tests.Jobs
 			LaunchToMenu(false);
 			menu.LoadOrDownloadScene("Comic");
 			Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Comic", 10));
+			Assert.DoesNotContain(EngineHost.Log, l => l.StartsWith("Error: "));
 			Assert.Equal(1, BundleRequests);
 			Assert.Empty(EngineHost.Exceptions);
 		}
