@@ -96,7 +96,7 @@ public class Metrics : MonoBehaviour
 		{
 				//under Flurry you have to restart the session explicity outside of a one-time deal, 
 		//or if you are inside a 2min timeout threshold
-		if (paused) 
+		if (!paused) 
 				{
 						FlurryAndroid.onStartSession (ANDROID_KEY, false, false);
 				}

@@ -33,9 +33,9 @@ public class NativeSharing : MonoBehaviour  {
         _instance = this;
     }
 
-    public static readonly string ACTVT_FACEBOOK = "UIActivityTypePostToTwitter";
+    public static readonly string ACTVT_FACEBOOK = "UIActivityTypePostToFacebook";
     public static readonly string ACTVT_WEIBO = "UIActivityTypePostToWeibo";
-    public static readonly string ACTVT_SMS= "UIActivityTypeMessage ";
+    public static readonly string ACTVT_SMS= "UIActivityTypeMessage";
     public static readonly string ACTVT_EMAIL = "UIActivityTypeMail";
     public static readonly string ACTVT_PRINT = "UIActivityTypePrint";
     public static readonly string ACTVT_COPYPASTE = "UIActivityTypeCopyToPasteboard";

@@ -26,9 +26,8 @@ public class ParseDataInitializer : MonoBehaviour {
 
   void InitLocale()
   {
-    // File.OpenWrite does not truncate, so a shorter locale name leaves old trailing bytes in the
-    // file.
-    using (StreamWriter writer = new StreamWriter(File.OpenWrite(Application.streamingAssetsPath + "/AppLocale.txt")))
+    // File.Create truncates, so a shorter locale name leaves no old trailing bytes in the file.
+    using (StreamWriter writer = new StreamWriter(File.Create(Application.streamingAssetsPath + "/AppLocale.txt")))
     {
       writer.WriteLine(locale.ToString());
     }

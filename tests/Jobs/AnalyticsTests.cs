@@ -63,7 +63,7 @@ namespace Tests.Jobs
 			Assert.Equal(("Mail", "Facebook"), (succeeded, failed));
 			Assert.Equal(new[] { "logEvent(\"Mail\", False)" }, Flurry());
 
-			// Metrics is kept across levels; only a pause starts the session again.
+			// Metrics is kept across levels; only coming back from a pause starts the session again.
 			Application.LoadLevel("Characters");
 			EngineHost.Step(2);
 			FlurryAndroid.Calls.Clear();
