@@ -358,23 +358,29 @@ public class GalleniaCache : MonoBehaviour
             {
                 // This takes the text after the first underscore, e.g. "CharacterArt_HAWKEYE"
                 // gives "HAWKEYE". Other characters' keys in this table get their old local
-                // version back, so only this character's version advances. Sections outside this
-                // table take the server value.
+                // version back, so only this character's version advances.
                 string substr = key.Substring(key.IndexOf("_") + 1);
                 if (substr != characterName)
                 {
                     keys.Add(key);
                 }
             }
+            else if (PlayerPrefs.GetInt("UpdateAvengers", 0) == 1)
+            {
+                // While the Avengers page has an update it has not loaded, sections outside this
+                // table keep their local version too, so the page still finds that update.
+                // Otherwise they take the server value.
+                keys.Add(key);
+            }
         }
         foreach (string key in keys)
         {
-            // Every such key must already be in globalVersions, or the indexer throws
-            // KeyNotFoundException.
-            newVersions[key] = globalVersions[key];
+            // A section never stored here (e.g. after a first launch offline) gets 0, so its
+            // server version still counts as newer.
+            newVersions[key] = globalVersions.ContainsKey(key) ? globalVersions[key] : 0;
         }
         // The whole map is replaced, so the file written below holds the server's set of sections,
-        // with the restored values for other characters.
+        // with the restored values for the sections kept above.
         globalVersions = newVersions;
 
         using (BinaryWriter writer = new BinaryWriter(File.Open(fileName, FileMode.Create))) {

@@ -81,6 +81,20 @@ namespace Tests.Jobs
 			Until(() => pageReady);
 		}
 
+		static int VersionUpdates() => EngineHost.Log.Count(l => l.Contains("Done Versions Update"));
+
+		/// <summary>The character page's part: a hero's art downloads, then its stored version is moved on.</summary>
+		void UpdateArtAndVersion(string hero)
+		{
+			bool done = false;
+			GalleniaCache.CharacterArtDoneDownloading += name => done = true;
+			cache.UpdateCharacterArt(hero);
+			Until(() => done);
+			int before = VersionUpdates();
+			cache.UpdateCharacterArtVersion(hero);
+			Until(() => VersionUpdates() > before);
+		}
+
 		static Dictionary<string, int> StoredVersions(string persistent)
 		{
 			var versions = new Dictionary<string, int>();
@@ -172,6 +186,12 @@ namespace Tests.Jobs
 			Assert.Equal(0, PlayerPrefs.GetInt("UpdateArt_HAWKEYE"));
 			Assert.Equal(0, PlayerPrefs.GetInt("UpdateSounds_THOR"));
 			Assert.Equal(new[] { "h1", "t2" }, cache.characterArtItems.Keys);
+
+			// THOR's art is updated before the media page is seen: Gallery keeps its stored version, so the
+			// page still finds its update.
+			UpdateArtAndVersion("THOR");
+			Assert.Equal(3, StoredVersions(persistent)["CharacterArt_THOR"]);
+			Assert.Equal(1, StoredVersions(persistent)["Gallery"]);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
