@@ -273,19 +273,23 @@ public class GalleniaCache : MonoBehaviour
                     yield return null;
                 }
 
-                IEnumerable results = queryTask.Result;
+                // A failed query is taken as offline: no versions file is written.
+                IEnumerable results = queryTask.IsFaulted ? null : queryTask.Result;
 
                 // Write catalog to file
 
-                using (BinaryWriter writer = new BinaryWriter(File.Open(fileName, FileMode.Create))) {
-                    foreach (ParseObject po in results) {
-                        string section = po.Get<string>("section");
-                        int version = po.Get<int>("version");
-                        // Add throws if the server returns two rows with the same section.
-                        globalVersions.Add(section, version);
+                if (results != null)
+                {
+                    using (BinaryWriter writer = new BinaryWriter(File.Open(fileName, FileMode.Create))) {
+                        foreach (ParseObject po in results) {
+                            string section = po.Get<string>("section");
+                            int version = po.Get<int>("version");
+                            // Add throws if the server returns two rows with the same section.
+                            globalVersions.Add(section, version);
                         
-                        writer.Write(section);
-                        writer.Write(version);
+                            writer.Write(section);
+                            writer.Write(version);
+                        }
                     }
                 }
 
@@ -423,11 +427,12 @@ public class GalleniaCache : MonoBehaviour
                         yield return null;
                     }
                     
-                    IEnumerable results = queryTask.Result;
+                    IEnumerable results = queryTask.IsFaulted ? null : queryTask.Result;
                     
+                    // Without an answer the check stops and the stored catalog is read below.
                     if (results == null) {
                         soundClipItems = tempItemList;
-                        yield break;
+                        break;
                     }
                     
                     //// CHECK FOR UPDATES
@@ -509,7 +514,8 @@ public class GalleniaCache : MonoBehaviour
                         yield return null;
                     }
 
-                    foreach (ParseObject po in queryTask.Result)
+                    // A failed query finds no newer version.
+                    foreach (ParseObject po in queryTask.IsFaulted ? new ParseObject[0] : queryTask.Result)
                     {
                         int latestVersion = po.Get<int>("version");
                         int currentVersion = globalVersions[parseTableName];
@@ -546,6 +552,9 @@ public class GalleniaCache : MonoBehaviour
                         {
                             yield return null;
                         }
+                        // Without an answer the check stops and the stored catalog is read below.
+                        if (queryTask.IsFaulted)
+                            break;
                         foreach (ParseObject po in queryTask.Result)
                         {
                             int latestVersion = po.Get<int>("version");
@@ -655,7 +664,8 @@ public class GalleniaCache : MonoBehaviour
                     yield return null;
                 }
 
-                foreach (ParseObject po in queryTask.Result)
+                // A failed query finds no newer version.
+                foreach (ParseObject po in queryTask.IsFaulted ? new ParseObject[0] : queryTask.Result)
                 {
                     int latestVersion = po.Get<int>("version");
                     int currentVersion = globalVersions[parseTableName];
@@ -740,6 +750,16 @@ public class GalleniaCache : MonoBehaviour
         while (!queryTask.IsCompleted)
         {
             yield return null;
+        }
+
+        // A failed query keeps the stored files and ends the section, so the page does not wait
+        // forever; not all clear keeps a corrupt flag for the next visit.
+        if (queryTask.IsFaulted)
+        {
+            corruptAvengersAllClear = false;
+            if (parseTableName == "Gallery") doneGallery = true;
+            else if (parseTableName == "BehindScenes") doneBTS = true;
+            yield break;
         }
 
         IEnumerable results = queryTask.Result;
@@ -1107,6 +1127,16 @@ public class GalleniaCache : MonoBehaviour
         while (!queryTask.IsCompleted)
         {
             yield return null;
+        }
+
+        // A failed query keeps the stored files and ends the section, so the page does not wait
+        // forever; not all clear keeps a corrupt flag for the next visit.
+        if (queryTask.IsFaulted)
+        {
+            corruptAvengersAllClear = false;
+            if (parseTableName == "Trailers") doneTrailers = true;
+            else if (parseTableName == "Interviews") doneInterviews = true;
+            yield break;
         }
 
         IEnumerable results = queryTask.Result;

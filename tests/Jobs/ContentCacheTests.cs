@@ -248,10 +248,22 @@ namespace Tests.Jobs
 			Until(() => pageLoaded);
 			Assert.Empty(cache.galleryItems);
 
+			// The network comes back in the same session and THOR's art is updated: the versions file is
+			// written, with what was never downloaded at 0.
+			EngineHost.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+			ParseClient.DataFolder = Backend();
+			UpdateArtAndVersion("THOR");
+			Assert.Equal(1, StoredVersions(persistent)["CharacterArt_THOR"]);
+			Assert.Equal(0, StoredVersions(persistent)["Gallery"]);
+
 			// Online once, then offline with no backend at all (a query would fault).
 			AppHost.Relaunch();
 			Launch(Backend());
 			OpenMediaPage();
+			bool soundsDone = false;
+			GalleniaCache.CharacterSoundsDoneDownloading += name => soundsDone = true;
+			cache.UpdateCharacterSounds("HAWKEYE");
+			Until(() => soundsDone);
 			AppHost.Relaunch();
 			Launch(null, NetworkReachability.NotReachable);
 			pageLoaded = false;
@@ -260,6 +272,28 @@ namespace Tests.Jobs
 			Assert.Equal(new[] { "g1", "g2" }, cache.galleryItems.Keys);
 			Assert.Equal("http://video.example/iv1", cache.interviewItems["iv1"].Key);
 			Assert.Empty(EngineHost.Exceptions);
+
+			// Online, but the backend cannot be reached: the versions queries fault, and the cache and the
+			// media page still finish on what was stored.
+			AppHost.Relaunch();
+			Launch(null);
+			Assert.Equal(new[] { "s1" }, cache.soundClipItems.Keys);
+			Assert.Equal(new[] { "t1", "t2" }, cache.characterArtItems.Keys);
+			OpenMediaPage();
+			Assert.Equal(new[] { "g1", "g2" }, cache.galleryItems.Keys);
+			Assert.Equal("http://video.example/tr1", cache.trailerItems["tr1"].Key);
+			// A corrupt flag asks for the downloads, whose queries fault too: the page is still ready, the files kept.
+			PlayerPrefs.SetInt("CorruptDownload_Avengers", 1);
+			OpenMediaPage();
+			Assert.Equal(1, PlayerPrefs.GetInt("CorruptDownload_Avengers"));
+			Assert.True(File.Exists(Path.Combine(persistent, "Gallery/AVENGERS/g1.png")));
+			Assert.True(File.Exists(Path.Combine(persistent, "Trailers/tr1.png")));
+
+			// A first launch online with the backend unreachable finishes as offline, without a versions file.
+			persistent = AppHost.Fresh();
+			Launch(null);
+			Assert.False(File.Exists(Path.Combine(persistent, "globalVersion.dat")));
+			Assert.Equal(1, PlayerPrefs.GetInt("UpdateArt_THOR"));
 		}
 	}
 }
