@@ -925,10 +925,10 @@ public class GalleniaCache : MonoBehaviour
             var bytes = imageRequest.bytes;
             var fullbytes = fullImageRequest.bytes;
 
-            // The same size and pixel test as the gallery, but the result goes into a
-            // per-character key. UpdateCharacterArtVersion reads that key to decide whether the
-            // stored version may move forward.
-            if (bytes.Length == 122 && imageRequest.texture.GetPixels().Length == 64 || fullbytes.Length == 122 && fullImageRequest.texture.GetPixels().Length == 64)
+            // A failed request, or the same size and pixel test as the gallery, but the result goes
+            // into a per-character key. UpdateCharacterArtVersion reads that key to decide whether
+            // the stored version may move forward.
+            if (imageRequest.error != null || fullImageRequest.error != null || bytes.Length == 122 && imageRequest.texture.GetPixels().Length == 64 || fullbytes.Length == 122 && fullImageRequest.texture.GetPixels().Length == 64)
             {
                 Debug.LogWarning("CORRUPT DL ON " + characterName);
                 PlayerPrefs.SetInt("CorruptDownloadArt_" + characterName, 1);
@@ -994,12 +994,17 @@ public class GalleniaCache : MonoBehaviour
 
     // UPDATE CHARACTER SOUNDS -----------------------------------------------------------------------------------------------
     public void UpdateCharacterSoundsVersion(string characterName){
-        Debug.Log("TURN UPDATE FLAG OFF FOR " + characterName);
-        if(characterName == "HAWKEYE" || characterName == "VISION")
-            PlayerPrefs.SetInt("DidFirstUpdate_" + characterName, 1);        
-        PlayerPrefs.SetInt("UpdateSounds_" + characterName, 0);
-        PlayerPrefs.Save();
-        StartCoroutine(UpdateVersions(characterName,"SoundClips"));
+        // As for art, the version only advances when the last sound download had no failed
+        // request; otherwise UpdateSounds_ stays at 1 and the sounds download again.
+        if (PlayerPrefs.GetInt("CorruptDownloadSounds_" + characterName,0) == 0)
+        {
+            Debug.Log("TURN UPDATE FLAG OFF FOR " + characterName);
+            if(characterName == "HAWKEYE" || characterName == "VISION")
+                PlayerPrefs.SetInt("DidFirstUpdate_" + characterName, 1);        
+            PlayerPrefs.SetInt("UpdateSounds_" + characterName, 0);
+            PlayerPrefs.Save();
+            StartCoroutine(UpdateVersions(characterName,"SoundClips"));
+        }
     }
     
     public void UpdateCharacterSounds(string characterName)
@@ -1010,6 +1015,9 @@ public class GalleniaCache : MonoBehaviour
     IEnumerator DownloadSoundSubSection(string cacheFileName,string parseTableName, string characterName)
     {
         Debug.Log("Updating sound subsection "+ characterName);
+        // Cleared before downloading, so only a failure during this run leaves it set.
+        PlayerPrefs.SetInt("CorruptDownloadSounds_" + characterName, 0);
+        PlayerPrefs.Save();
         string dataFile = Application.persistentDataPath +
             "/" + cacheFileName;
       
@@ -1065,6 +1073,12 @@ public class GalleniaCache : MonoBehaviour
             yield return ringtoneRequest;
             var bytes = soundRequest.bytes;
             var ringtonebytes = ringtoneRequest.bytes;
+            if (soundRequest.error != null || ringtoneRequest.error != null)
+            {
+                Debug.LogWarning("CORRUPT DL ON " + characterName);
+                PlayerPrefs.SetInt("CorruptDownloadSounds_" + characterName, 1);
+                PlayerPrefs.Save();
+            }
             File.WriteAllBytes(Path.Combine(Application.persistentDataPath, filename),bytes);
             File.WriteAllBytes(Path.Combine(Application.persistentDataPath, ringtoneFileName),ringtonebytes);
             
@@ -1170,9 +1184,9 @@ public class GalleniaCache : MonoBehaviour
                 yield return imageRequest;
 
                 var bytes = imageRequest.bytes;
-                // The same size and pixel test as the gallery, applied to the thumbnail only. It
-                // sets the shared Avengers corrupt flag.
-                if (bytes.Length == 122 && imageRequest.texture.GetPixels().Length == 64)
+                // A failed request, or the same size and pixel test as the gallery, applied to the
+                // thumbnail only. It sets the shared Avengers corrupt flag.
+                if (imageRequest.error != null || bytes.Length == 122 && imageRequest.texture.GetPixels().Length == 64)
                 {
                     corruptAvengersAllClear = false;
                     Debug.Log("Download was interrupted");

@@ -216,6 +216,19 @@ namespace Tests.Jobs
 			cache.UpdateCharacterArtVersion("THOR");
 			Assert.Equal(1, PlayerPrefs.GetInt("UpdateArt_THOR"));
 
+			// Failed downloads (the files are gone from the server) count as corrupt: neither version moves on.
+			File.Delete(Path.Combine(data, "files", "t1.png"));
+			File.Delete(Path.Combine(data, "files", "s2.m4r"));
+			artDone = false;
+			bool soundsDone = false;
+			GalleniaCache.CharacterSoundsDoneDownloading += name => soundsDone = true;
+			cache.UpdateCharacterArt("THOR");
+			cache.UpdateCharacterSounds("THOR");
+			Until(() => artDone && soundsDone);
+			Assert.Equal(1, PlayerPrefs.GetInt("CorruptDownloadArt_THOR"));
+			cache.UpdateCharacterSoundsVersion("THOR");
+			Assert.Equal(1, PlayerPrefs.GetInt("UpdateSounds_THOR"));
+
 			// Next launch, versions unchanged: the flag alone downloads the media page again.
 			File.WriteAllBytes(Path.Combine(data, "files", "g2.jpg"), new Texture2D(6, 4).EncodeToJPG());
 			AppHost.Relaunch();
