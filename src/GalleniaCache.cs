@@ -796,21 +796,28 @@ public class GalleniaCache : MonoBehaviour
                 yield return fullImageRequest;
                 
                 // Gallery images are decoded and re-encoded as PNG before saving. Character art
-                // below writes the raw downloaded bytes instead.
-                var bytes = imageRequest.texture.EncodeToPNG();
-                var fullbytes = fullImageRequest.texture.EncodeToPNG();
+                // below writes the raw downloaded bytes instead. Each texture read makes a new
+                // texture, so each is read once and destroyed after the test below.
+                Texture2D texture = imageRequest.texture;
+                Texture2D fullTexture = fullImageRequest.texture;
+                var bytes = texture.EncodeToPNG();
+                var fullbytes = fullTexture.EncodeToPNG();
 
                 // A gallery pair counts as corrupt when either image encodes to exactly 122 PNG
                 // bytes and its texture has exactly 64 pixels. The flag is saved at once, so on
                 // the next visit InitializeArtSection and InitializeVideoSection force a full
                 // re-download even if the versions match.
-                if (bytes.Length == 122 && imageRequest.texture.GetPixels().Length == 64 || fullbytes.Length == 122 && fullImageRequest.texture.GetPixels().Length == 64)
+                if (bytes.Length == 122 && texture.GetPixels().Length == 64 || fullbytes.Length == 122 && fullTexture.GetPixels().Length == 64)
                 {
                     corruptAvengersAllClear = false;
                     Debug.LogWarning("CORRUPT DL ON AVENGERS");
                     PlayerPrefs.SetInt("CorruptDownload_Avengers", 1);
                     PlayerPrefs.Save();
                 }
+                Destroy(texture);
+                Destroy(fullTexture);
+                imageRequest.Dispose();
+                fullImageRequest.Dispose();
                 
                 File.WriteAllBytes(Path.Combine(Application.persistentDataPath, filename),bytes);
                 File.WriteAllBytes(Path.Combine(Application.persistentDataPath, fullfilename),fullbytes);                
