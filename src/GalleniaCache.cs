@@ -514,8 +514,8 @@ public class GalleniaCache : MonoBehaviour
                         yield return null;
                     }
 
-                    // A failed query finds no newer version.
-                    foreach (ParseObject po in queryTask.IsFaulted ? new ParseObject[0] : queryTask.Result)
+                    // A failed query or a null result finds no newer version.
+                    foreach (ParseObject po in queryTask.IsFaulted || queryTask.Result == null ? new ParseObject[0] : queryTask.Result)
                     {
                         int latestVersion = po.Get<int>("version");
                         int currentVersion = globalVersions[parseTableName];
@@ -553,7 +553,7 @@ public class GalleniaCache : MonoBehaviour
                             yield return null;
                         }
                         // Without an answer the check stops and the stored catalog is read below.
-                        if (queryTask.IsFaulted)
+                        if (queryTask.IsFaulted || queryTask.Result == null)
                             break;
                         foreach (ParseObject po in queryTask.Result)
                         {
@@ -664,8 +664,8 @@ public class GalleniaCache : MonoBehaviour
                     yield return null;
                 }
 
-                // A failed query finds no newer version.
-                foreach (ParseObject po in queryTask.IsFaulted ? new ParseObject[0] : queryTask.Result)
+                // A failed query or a null result finds no newer version.
+                foreach (ParseObject po in queryTask.IsFaulted || queryTask.Result == null ? new ParseObject[0] : queryTask.Result)
                 {
                     int latestVersion = po.Get<int>("version");
                     int currentVersion = globalVersions[parseTableName];
