@@ -273,19 +273,23 @@ public class GalleniaCache : MonoBehaviour
                     yield return null;
                 }
 
-                IEnumerable results = queryTask.Result;
+                // A failed query is taken as offline: no versions file is written.
+                IEnumerable results = queryTask.IsFaulted ? null : queryTask.Result;
 
                 // Write catalog to file
 
-                using (BinaryWriter writer = new BinaryWriter(File.Open(fileName, FileMode.Create))) {
-                    foreach (ParseObject po in results) {
-                        string section = po.Get<string>("section");
-                        int version = po.Get<int>("version");
-                        // Add throws if the server returns two rows with the same section.
-                        globalVersions.Add(section, version);
+                if (results != null)
+                {
+                    using (BinaryWriter writer = new BinaryWriter(File.Open(fileName, FileMode.Create))) {
+                        foreach (ParseObject po in results) {
+                            string section = po.Get<string>("section");
+                            int version = po.Get<int>("version");
+                            // Add throws if the server returns two rows with the same section.
+                            globalVersions.Add(section, version);
                         
-                        writer.Write(section);
-                        writer.Write(version);
+                            writer.Write(section);
+                            writer.Write(version);
+                        }
                     }
                 }
 
@@ -358,23 +362,29 @@ public class GalleniaCache : MonoBehaviour
             {
                 // This takes the text after the first underscore, e.g. "CharacterArt_HAWKEYE"
                 // gives "HAWKEYE". Other characters' keys in this table get their old local
-                // version back, so only this character's version advances. Sections outside this
-                // table take the server value.
+                // version back, so only this character's version advances.
                 string substr = key.Substring(key.IndexOf("_") + 1);
                 if (substr != characterName)
                 {
                     keys.Add(key);
                 }
             }
+            else if (PlayerPrefs.GetInt("UpdateAvengers", 0) == 1)
+            {
+                // While the Avengers page has an update it has not loaded, sections outside this
+                // table keep their local version too, so the page still finds that update.
+                // Otherwise they take the server value.
+                keys.Add(key);
+            }
         }
         foreach (string key in keys)
         {
-            // Every such key must already be in globalVersions, or the indexer throws
-            // KeyNotFoundException.
-            newVersions[key] = globalVersions[key];
+            // A section never stored here (e.g. after a first launch offline) gets 0, so its
+            // server version still counts as newer.
+            newVersions[key] = globalVersions.ContainsKey(key) ? globalVersions[key] : 0;
         }
         // The whole map is replaced, so the file written below holds the server's set of sections,
-        // with the restored values for other characters.
+        // with the restored values for the sections kept above.
         globalVersions = newVersions;
 
         using (BinaryWriter writer = new BinaryWriter(File.Open(fileName, FileMode.Create))) {
@@ -417,11 +427,12 @@ public class GalleniaCache : MonoBehaviour
                         yield return null;
                     }
                     
-                    IEnumerable results = queryTask.Result;
+                    IEnumerable results = queryTask.IsFaulted ? null : queryTask.Result;
                     
+                    // Without an answer the check stops and the stored catalog is read below.
                     if (results == null) {
                         soundClipItems = tempItemList;
-                        yield break;
+                        break;
                     }
                     
                     //// CHECK FOR UPDATES
@@ -503,7 +514,8 @@ public class GalleniaCache : MonoBehaviour
                         yield return null;
                     }
 
-                    foreach (ParseObject po in queryTask.Result)
+                    // A failed query or a null result finds no newer version.
+                    foreach (ParseObject po in queryTask.IsFaulted || queryTask.Result == null ? new ParseObject[0] : queryTask.Result)
                     {
                         int latestVersion = po.Get<int>("version");
                         int currentVersion = globalVersions[parseTableName];
@@ -540,6 +552,9 @@ public class GalleniaCache : MonoBehaviour
                         {
                             yield return null;
                         }
+                        // Without an answer the check stops and the stored catalog is read below.
+                        if (queryTask.IsFaulted || queryTask.Result == null)
+                            break;
                         foreach (ParseObject po in queryTask.Result)
                         {
                             int latestVersion = po.Get<int>("version");
@@ -649,7 +664,8 @@ public class GalleniaCache : MonoBehaviour
                     yield return null;
                 }
 
-                foreach (ParseObject po in queryTask.Result)
+                // A failed query or a null result finds no newer version.
+                foreach (ParseObject po in queryTask.IsFaulted || queryTask.Result == null ? new ParseObject[0] : queryTask.Result)
                 {
                     int latestVersion = po.Get<int>("version");
                     int currentVersion = globalVersions[parseTableName];
@@ -736,6 +752,16 @@ public class GalleniaCache : MonoBehaviour
             yield return null;
         }
 
+        // A failed query keeps the stored files and ends the section, so the page does not wait
+        // forever; not all clear keeps a corrupt flag for the next visit.
+        if (queryTask.IsFaulted)
+        {
+            corruptAvengersAllClear = false;
+            if (parseTableName == "Gallery") doneGallery = true;
+            else if (parseTableName == "BehindScenes") doneBTS = true;
+            yield break;
+        }
+
         IEnumerable results = queryTask.Result;
 
         using (BinaryWriter writer = new BinaryWriter(File.Open(dataFile, FileMode.Create)))
@@ -770,21 +796,28 @@ public class GalleniaCache : MonoBehaviour
                 yield return fullImageRequest;
                 
                 // Gallery images are decoded and re-encoded as PNG before saving. Character art
-                // below writes the raw downloaded bytes instead.
-                var bytes = imageRequest.texture.EncodeToPNG();
-                var fullbytes = fullImageRequest.texture.EncodeToPNG();
+                // below writes the raw downloaded bytes instead. Each texture read makes a new
+                // texture, so each is read once and destroyed after the test below.
+                Texture2D texture = imageRequest.texture;
+                Texture2D fullTexture = fullImageRequest.texture;
+                var bytes = texture.EncodeToPNG();
+                var fullbytes = fullTexture.EncodeToPNG();
 
                 // A gallery pair counts as corrupt when either image encodes to exactly 122 PNG
                 // bytes and its texture has exactly 64 pixels. The flag is saved at once, so on
                 // the next visit InitializeArtSection and InitializeVideoSection force a full
                 // re-download even if the versions match.
-                if (bytes.Length == 122 && imageRequest.texture.GetPixels().Length == 64 || fullbytes.Length == 122 && fullImageRequest.texture.GetPixels().Length == 64)
+                if (bytes.Length == 122 && texture.GetPixels().Length == 64 || fullbytes.Length == 122 && fullTexture.GetPixels().Length == 64)
                 {
                     corruptAvengersAllClear = false;
                     Debug.LogWarning("CORRUPT DL ON AVENGERS");
                     PlayerPrefs.SetInt("CorruptDownload_Avengers", 1);
                     PlayerPrefs.Save();
                 }
+                Destroy(texture);
+                Destroy(fullTexture);
+                imageRequest.Dispose();
+                fullImageRequest.Dispose();
                 
                 File.WriteAllBytes(Path.Combine(Application.persistentDataPath, filename),bytes);
                 File.WriteAllBytes(Path.Combine(Application.persistentDataPath, fullfilename),fullbytes);                
@@ -899,10 +932,10 @@ public class GalleniaCache : MonoBehaviour
             var bytes = imageRequest.bytes;
             var fullbytes = fullImageRequest.bytes;
 
-            // The same size and pixel test as the gallery, but the result goes into a
-            // per-character key. UpdateCharacterArtVersion reads that key to decide whether the
-            // stored version may move forward.
-            if (bytes.Length == 122 && imageRequest.texture.GetPixels().Length == 64 || fullbytes.Length == 122 && fullImageRequest.texture.GetPixels().Length == 64)
+            // A failed request, or the same size and pixel test as the gallery, but the result goes
+            // into a per-character key. UpdateCharacterArtVersion reads that key to decide whether
+            // the stored version may move forward.
+            if (imageRequest.error != null || fullImageRequest.error != null || bytes.Length == 122 && imageRequest.texture.GetPixels().Length == 64 || fullbytes.Length == 122 && fullImageRequest.texture.GetPixels().Length == 64)
             {
                 Debug.LogWarning("CORRUPT DL ON " + characterName);
                 PlayerPrefs.SetInt("CorruptDownloadArt_" + characterName, 1);
@@ -968,12 +1001,17 @@ public class GalleniaCache : MonoBehaviour
 
     // UPDATE CHARACTER SOUNDS -----------------------------------------------------------------------------------------------
     public void UpdateCharacterSoundsVersion(string characterName){
-        Debug.Log("TURN UPDATE FLAG OFF FOR " + characterName);
-        if(characterName == "HAWKEYE" || characterName == "VISION")
-            PlayerPrefs.SetInt("DidFirstUpdate_" + characterName, 1);        
-        PlayerPrefs.SetInt("UpdateSounds_" + characterName, 0);
-        PlayerPrefs.Save();
-        StartCoroutine(UpdateVersions(characterName,"SoundClips"));
+        // As for art, the version only advances when the last sound download had no failed
+        // request; otherwise UpdateSounds_ stays at 1 and the sounds download again.
+        if (PlayerPrefs.GetInt("CorruptDownloadSounds_" + characterName,0) == 0)
+        {
+            Debug.Log("TURN UPDATE FLAG OFF FOR " + characterName);
+            if(characterName == "HAWKEYE" || characterName == "VISION")
+                PlayerPrefs.SetInt("DidFirstUpdate_" + characterName, 1);        
+            PlayerPrefs.SetInt("UpdateSounds_" + characterName, 0);
+            PlayerPrefs.Save();
+            StartCoroutine(UpdateVersions(characterName,"SoundClips"));
+        }
     }
     
     public void UpdateCharacterSounds(string characterName)
@@ -984,6 +1022,9 @@ public class GalleniaCache : MonoBehaviour
     IEnumerator DownloadSoundSubSection(string cacheFileName,string parseTableName, string characterName)
     {
         Debug.Log("Updating sound subsection "+ characterName);
+        // Cleared before downloading, so only a failure during this run leaves it set.
+        PlayerPrefs.SetInt("CorruptDownloadSounds_" + characterName, 0);
+        PlayerPrefs.Save();
         string dataFile = Application.persistentDataPath +
             "/" + cacheFileName;
       
@@ -1039,6 +1080,12 @@ public class GalleniaCache : MonoBehaviour
             yield return ringtoneRequest;
             var bytes = soundRequest.bytes;
             var ringtonebytes = ringtoneRequest.bytes;
+            if (soundRequest.error != null || ringtoneRequest.error != null)
+            {
+                Debug.LogWarning("CORRUPT DL ON " + characterName);
+                PlayerPrefs.SetInt("CorruptDownloadSounds_" + characterName, 1);
+                PlayerPrefs.Save();
+            }
             File.WriteAllBytes(Path.Combine(Application.persistentDataPath, filename),bytes);
             File.WriteAllBytes(Path.Combine(Application.persistentDataPath, ringtoneFileName),ringtonebytes);
             
@@ -1103,6 +1150,16 @@ public class GalleniaCache : MonoBehaviour
             yield return null;
         }
 
+        // A failed query keeps the stored files and ends the section, so the page does not wait
+        // forever; not all clear keeps a corrupt flag for the next visit.
+        if (queryTask.IsFaulted)
+        {
+            corruptAvengersAllClear = false;
+            if (parseTableName == "Trailers") doneTrailers = true;
+            else if (parseTableName == "Interviews") doneInterviews = true;
+            yield break;
+        }
+
         IEnumerable results = queryTask.Result;
 
         using (BinaryWriter writer = new BinaryWriter(File.Open(dataFile, FileMode.Create)))
@@ -1134,9 +1191,9 @@ public class GalleniaCache : MonoBehaviour
                 yield return imageRequest;
 
                 var bytes = imageRequest.bytes;
-                // The same size and pixel test as the gallery, applied to the thumbnail only. It
-                // sets the shared Avengers corrupt flag.
-                if (bytes.Length == 122 && imageRequest.texture.GetPixels().Length == 64)
+                // A failed request, or the same size and pixel test as the gallery, applied to the
+                // thumbnail only. It sets the shared Avengers corrupt flag.
+                if (imageRequest.error != null || bytes.Length == 122 && imageRequest.texture.GetPixels().Length == 64)
                 {
                     corruptAvengersAllClear = false;
                     Debug.Log("Download was interrupted");

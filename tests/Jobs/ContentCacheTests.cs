@@ -81,6 +81,20 @@ namespace Tests.Jobs
 			Until(() => pageReady);
 		}
 
+		static int VersionUpdates() => EngineHost.Log.Count(l => l.Contains("Done Versions Update"));
+
+		/// <summary>The character page's part: a hero's art downloads, then its stored version is moved on.</summary>
+		void UpdateArtAndVersion(string hero)
+		{
+			bool done = false;
+			GalleniaCache.CharacterArtDoneDownloading += name => done = true;
+			cache.UpdateCharacterArt(hero);
+			Until(() => done);
+			int before = VersionUpdates();
+			cache.UpdateCharacterArtVersion(hero);
+			Until(() => VersionUpdates() > before);
+		}
+
 		static Dictionary<string, int> StoredVersions(string persistent)
 		{
 			var versions = new Dictionary<string, int>();
@@ -172,6 +186,12 @@ namespace Tests.Jobs
 			Assert.Equal(0, PlayerPrefs.GetInt("UpdateArt_HAWKEYE"));
 			Assert.Equal(0, PlayerPrefs.GetInt("UpdateSounds_THOR"));
 			Assert.Equal(new[] { "h1", "t2" }, cache.characterArtItems.Keys);
+
+			// THOR's art is updated before the media page is seen: Gallery keeps its stored version, so the
+			// page still finds its update.
+			UpdateArtAndVersion("THOR");
+			Assert.Equal(3, StoredVersions(persistent)["CharacterArt_THOR"]);
+			Assert.Equal(1, StoredVersions(persistent)["Gallery"]);
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
@@ -195,6 +215,19 @@ namespace Tests.Jobs
 			Assert.Equal(1, PlayerPrefs.GetInt("CorruptDownloadArt_THOR"));
 			cache.UpdateCharacterArtVersion("THOR");
 			Assert.Equal(1, PlayerPrefs.GetInt("UpdateArt_THOR"));
+
+			// Failed downloads (the files are gone from the server) count as corrupt: neither version moves on.
+			File.Delete(Path.Combine(data, "files", "t1.png"));
+			File.Delete(Path.Combine(data, "files", "s2.m4r"));
+			artDone = false;
+			bool soundsDone = false;
+			GalleniaCache.CharacterSoundsDoneDownloading += name => soundsDone = true;
+			cache.UpdateCharacterArt("THOR");
+			cache.UpdateCharacterSounds("THOR");
+			Until(() => artDone && soundsDone);
+			Assert.Equal(1, PlayerPrefs.GetInt("CorruptDownloadArt_THOR"));
+			cache.UpdateCharacterSoundsVersion("THOR");
+			Assert.Equal(1, PlayerPrefs.GetInt("UpdateSounds_THOR"));
 
 			// Next launch, versions unchanged: the flag alone downloads the media page again.
 			File.WriteAllBytes(Path.Combine(data, "files", "g2.jpg"), new Texture2D(6, 4).EncodeToJPG());
@@ -228,10 +261,22 @@ namespace Tests.Jobs
 			Until(() => pageLoaded);
 			Assert.Empty(cache.galleryItems);
 
+			// The network comes back in the same session and THOR's art is updated: the versions file is
+			// written, with what was never downloaded at 0.
+			EngineHost.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+			ParseClient.DataFolder = Backend();
+			UpdateArtAndVersion("THOR");
+			Assert.Equal(1, StoredVersions(persistent)["CharacterArt_THOR"]);
+			Assert.Equal(0, StoredVersions(persistent)["Gallery"]);
+
 			// Online once, then offline with no backend at all (a query would fault).
 			AppHost.Relaunch();
 			Launch(Backend());
 			OpenMediaPage();
+			bool soundsDone = false;
+			GalleniaCache.CharacterSoundsDoneDownloading += name => soundsDone = true;
+			cache.UpdateCharacterSounds("HAWKEYE");
+			Until(() => soundsDone);
 			AppHost.Relaunch();
 			Launch(null, NetworkReachability.NotReachable);
 			pageLoaded = false;
@@ -240,6 +285,28 @@ namespace Tests.Jobs
 			Assert.Equal(new[] { "g1", "g2" }, cache.galleryItems.Keys);
 			Assert.Equal("http://video.example/iv1", cache.interviewItems["iv1"].Key);
 			Assert.Empty(EngineHost.Exceptions);
+
+			// Online, but the backend cannot be reached: the versions queries fault, and the cache and the
+			// media page still finish on what was stored.
+			AppHost.Relaunch();
+			Launch(null);
+			Assert.Equal(new[] { "s1" }, cache.soundClipItems.Keys);
+			Assert.Equal(new[] { "t1", "t2" }, cache.characterArtItems.Keys);
+			OpenMediaPage();
+			Assert.Equal(new[] { "g1", "g2" }, cache.galleryItems.Keys);
+			Assert.Equal("http://video.example/tr1", cache.trailerItems["tr1"].Key);
+			// A corrupt flag asks for the downloads, whose queries fault too: the page is still ready, the files kept.
+			PlayerPrefs.SetInt("CorruptDownload_Avengers", 1);
+			OpenMediaPage();
+			Assert.Equal(1, PlayerPrefs.GetInt("CorruptDownload_Avengers"));
+			Assert.True(File.Exists(Path.Combine(persistent, "Gallery/AVENGERS/g1.png")));
+			Assert.True(File.Exists(Path.Combine(persistent, "Trailers/tr1.png")));
+
+			// A first launch online with the backend unreachable finishes as offline, without a versions file.
+			persistent = AppHost.Fresh();
+			Launch(null);
+			Assert.False(File.Exists(Path.Combine(persistent, "globalVersion.dat")));
+			Assert.Equal(1, PlayerPrefs.GetInt("UpdateArt_THOR"));
 		}
 	}
 }
