@@ -55,7 +55,10 @@ public class DragHandler : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 
     public void OnEndDrag(PointerEventData eventData)
     {
-        propManager.objectBeingDragged = null;
+        if (propManager.objectBeingDragged == gameObject)
+        {
+            propManager.objectBeingDragged = null;
+        }
     }
     public void OnPointerClick(PointerEventData eventData)
     {

@@ -81,6 +81,14 @@ namespace Tests.Jobs
 			prop.SendMessage("OnTwist", new TwistGesture(ContinuousGesturePhase.Started, 0f));
 			prop.SendMessage("OnTwist", new TwistGesture(ContinuousGesturePhase.Updated, 30f));
 			Assert.Equal(30f, prop.transform.eulerAngles.z, 2);
+			// A second prop's drag ends while the first is held: the first still follows the pointer.
+			props.PropSelected(1);
+			var second = new PointerEventData(EventSystem.current);
+			ExecuteEvents.Execute(props.suitUpProps[1], second, ExecuteEvents.beginDragHandler);
+			ExecuteEvents.Execute(props.suitUpProps[1], second, ExecuteEvents.endDragHandler);
+			Input.mousePosition = new Vector3(500, 600, 0);
+			ExecuteEvents.Execute(prop, second, ExecuteEvents.dragHandler);
+			Assert.Equal(new Vector3(500, 600, 0), prop.transform.position);
 
 			var capture = new GameObject("Capture").AddComponent<CaptureImage>();
 			capture.navigationMenu = props.navMenu;
