@@ -150,12 +150,13 @@ public class PhotoOpManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A second manager destroys itself but still takes over the static instance.
+    /// A second manager destroys itself and leaves the static instance to the first.
     /// </summary>
     void Awake() { 
         if (instance != null) { 
         
             DestroyImmediate(gameObject);
+            return;
         }
 
         instance = this;
@@ -173,6 +174,10 @@ public class PhotoOpManager : MonoBehaviour
 
     void OnDisable() { 
         PhotoOpTrackableEventHandler.OnTrackingChanges -= handleOnTrackingChanges;
+    }
+
+    void OnDestroy() { 
+        DownloadPopupController.DownloadLaterPressed -= DownloadPopupController_DownloadLaterPressed;
     }
 
     public void SetMenuTintColor(Color color)
@@ -412,7 +417,7 @@ public class PhotoOpManager : MonoBehaviour
 
         if (_char == GalleniaCharacters.HulkBuster || _char == GalleniaCharacters.Ultron)
         {
-            if (!loadedAdditive)
+            if (!loadedAdditive && currentState != PhotoOpStates.ScreenshotCapture)
             {
                 loadedAdditive = true;
                 if (LockedContentManager.IsCharacterReleased(GetTheAppropriateGalleniaCharacter(_char)))

@@ -189,6 +189,8 @@ namespace Tests.Jobs
 		public void NoHeroSwitchWhileAPhotoShows_UnreleasedPopupGivesTheReleaseDay()
 		{
 			Op op = Open(L.US, "Characters", CharacterNavManager.CHARACTER.THOR);
+			new GameObject("SecondManager").AddComponent<PhotoOpManager>(); // a duplicate gives way
+			Assert.Same(op.M, PhotoOpManager.Instance);
 			Assert.True(op.Selected("Thor") && !op.Selected("Hawkeye"));
 			op.Track("Hawkeye2D", true); // a 2D marker shows the selected hero
 			op.M.PressedTakeImageButton();
