@@ -42,6 +42,7 @@ public class PhotoOpTargets : MonoBehaviour {
 	/// whichever loop is running.
 	/// </summary>
 	private bool isANIMATIONBEINGPLAYED;
+	private Coroutine animationLoop;
 	/// <summary>
 	/// Set once, so the entrance sequence plays only the first time; later activations go straight
 	/// to the idle loop.
@@ -158,10 +159,12 @@ public class PhotoOpTargets : MonoBehaviour {
 			deactivateThisAnimation (_char);
 		}
 		else if(_toACTIVATE == _on) {
-			// Each activation starts a new coroutine, and nothing stops an earlier one, so a
-			// second activation while a loop is still running leaves two coroutines driving the
-			// same Animation.
-			StartCoroutine(playAnimationForThisCharacter(_char));
+			// Each activation stops the earlier loop before starting a new one, so a second
+			// activation while a loop is still running leaves one coroutine driving the Animation.
+			if(animationLoop != null) {
+				StopCoroutine(animationLoop);
+			}
+			animationLoop = StartCoroutine(playAnimationForThisCharacter(_char));
 		}
 	}
 
@@ -346,6 +349,9 @@ public class PhotoOpTargets : MonoBehaviour {
 					yield return null;
 				}
 				playThisHulkBusterAnimation("Standing_R_Idle");
+				while(HulkbusterAnimation.isPlaying) {
+					yield return null;
+				}
 				
 				if(isANIMATIONBEINGPLAYED) {
 					// Reverses Standing_Up, so each pass ends crouched before the loop begins

@@ -179,6 +179,15 @@ namespace Tests.Jobs
 				Assert.Equal("UltronEntrance", op.Targets.GetComponent<AudioSource>().clip.name);
 				EngineHost.RunFor(2.2f);
 				Assert.True(anim.IsPlaying("Idle_R"));
+				op.Track("Ultron3D", false); op.Track("Ultron3D", true); // lost and found in one frame: one loop plays on
+				var seen = new List<string>();
+				for (int i = 0; i < 450; i++)
+				{
+					EngineHost.Step();
+					string clip = new[] { "Idle_R", "Switch", "Idle_L", "Action" }.FirstOrDefault(anim.IsPlaying);
+					if (clip != null && (seen.Count == 0 || seen[^1] != clip)) seen.Add(clip);
+				}
+				Assert.Equal(new[] { "Idle_R", "Switch", "Idle_L", "Action", "Idle_L" }, seen);
 			}
 			op.Track("Ultron3D", false);
 			Assert.Equal(ultron2D, Shows("Ultron2D"));
