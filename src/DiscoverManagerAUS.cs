@@ -85,12 +85,6 @@ public class DiscoverManagerAUS : MonoBehaviour {
 	void HandleDidDismissPopup ()
 	{
 		didDismissPopup = true;
-		// Unlike DiscoverManager, the all-unlocked popup can also appear here, before
-		// RemoveFromMenu finishes.
-		if (LockedContentManager.DidUnlockAll())
-		{
-			GameObject go = Instantiate(nothingToUnlockPrefab) as GameObject;
-		}
 	}
 	
 	void HandleCharacterUnlocked ()
@@ -183,8 +177,9 @@ public class DiscoverManagerAUS : MonoBehaviour {
 			PlayerPrefs.SetInt(((CharacterNavManager.CHARACTER)i).ToString(), 1);
 		}
 		PlayerPrefs.Save();
-		// Removes the all-characters button; didDismissPopup is reset just after by ShowPopup,
-		// before the coroutine checks it.
+		// Removes the all-characters button; didDismissPopup is reset first, so the coroutine waits
+		// for the popup that ShowPopup opens just after.
+		didDismissPopup = false;
 		StartCoroutine(RemoveFromMenu(0));
 	}
 	

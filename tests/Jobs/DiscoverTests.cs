@@ -227,9 +227,9 @@ namespace Tests.Jobs
 			Assert.False(m.trackerPopup.activeSelf);
 			Assert.True(EngineHost.RunUntil(() => m.unlockedController.body.text == "You unlocked Iron Man!", 10));
 			Dismiss(m.unlockedController);
-			Assert.NotNull(GameObject.Find("NothingToUnlock(Clone)")); // AUS needs no comic for all
 			EngineHost.RunFor(1f);
 			Assert.False(m.navButtons[0].activeSelf);
+			Assert.Single(GameObject.FindObjectsOfType<GameObject>(), g => g.name == "NothingToUnlock(Clone)"); // AUS needs no comic for all
 
 			m.ShowComicTracker();
 			Assert.Equal("en", m.trackerImage.sprite.name);
