@@ -63,9 +63,9 @@ public class Gallenia360VRManager : MonoBehaviour {
 
 	#region Standard Unity-Callbacks
 	void Awake(){
-		// A second manager destroys its own object immediately, but the line after still assigns
-		// it as the instance.
-		if (instance!=null) { DestroyImmediate(gameObject); } 
+		// A second manager destroys its own object immediately and leaves the instance to the
+		// first.
+		if (instance!=null) { DestroyImmediate(gameObject); return; } 
 		instance = this;
 		// These frame-rate and sleep settings are global, so OnDestroy puts them back when leaving
 		// the scene.
@@ -91,6 +91,7 @@ public class Gallenia360VRManager : MonoBehaviour {
 	}
 
 	void OnDestroy(){
+		if (instance != this) { return; }
 		Application.targetFrameRate = -1; 
 		Screen.sleepTimeout = SleepTimeout.SystemSetting;
 	}
@@ -102,6 +103,9 @@ public class Gallenia360VRManager : MonoBehaviour {
 			// The flag makes the restart spin start once per gaze instead of every frame.
 			if (!hasRESTARTANIMATION && hitInfo.transform.gameObject.GetInstanceID () == MyUIManager.RestartGameobjectID) {
 				hasRESTARTANIMATION = true;
+				MyUIManager.ToggleAnimationOnRestartUI (hasRESTARTANIMATION);
+			} else if (hasRESTARTANIMATION && hitInfo.transform.gameObject.GetInstanceID () != MyUIManager.RestartGameobjectID) {
+				hasRESTARTANIMATION = false;
 				MyUIManager.ToggleAnimationOnRestartUI (hasRESTARTANIMATION);
 			} 
 			// The green crosshair and the controller's input flag follow any layer-9 hit, not only

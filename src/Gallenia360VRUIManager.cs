@@ -91,9 +91,9 @@ public class Gallenia360VRUIManager : MonoBehaviour {
 			Vector3 _temp = _endScale;
 			_endScale = _startScale;
 			_startScale = _temp;
-			playThisAudioClip(HUDOpeningClip);
+			playThisAudioClip(HUDClosingClip);
 		} else {
-			playThisAudioClip (HUDClosingClip);
+			playThisAudioClip (HUDOpeningClip);
 		}
 		
 		float _t = 0;

@@ -154,6 +154,12 @@ namespace Tests.Jobs
 			Input.gyro.attitude = Away;
 			EngineHost.RunFor(10);
 			Assert.Equal(1, builds);
+			// Or straight onto the target, also on layer 9: no reload either.
+			Input.gyro.attitude = AtRestart;
+			EngineHost.RunFor(5);
+			Input.gyro.attitude = AtTarget;
+			EngineHost.RunFor(10);
+			Assert.Equal(1, builds);
 			// Gaze held through the whole spin (10 s): the level reloads.
 			Input.gyro.attitude = AtRestart;
 			EngineHost.RunFor(9.5f);
