@@ -66,6 +66,7 @@ public class CaptureImage : MonoBehaviour
     Debug.Log ("Saving Screenshot");
 
     File.WriteAllBytes (Application.persistentDataPath + filename, tex.EncodeToJPG ());
+    Destroy (tex);
     yield return null;
   }
 
@@ -143,6 +144,8 @@ public class CaptureImage : MonoBehaviour
     yield return new WaitForEndOfFrame ();
     var width = Screen.width;
     var height = Screen.height;
+    // The previous photo's texture is replaced in the preview below, so it is released here.
+    Destroy (screenshotTexture);
     screenshotTexture = new Texture2D (width, height, TextureFormat.RGB24, false);
     // Ticks give each photo its own file name, so earlier photos are kept.
     photoOpFileName = ("Superheros" + DateTime.Now.Ticks + ".jpg").ToString();
