@@ -307,7 +307,7 @@ public class CharacterNavManager : MonoBehaviour
                                .WhereEqualTo("character", hero);
         // ContinueWith runs off the main thread, so it only fills the array and sets a flag; Unity
         // calls happen after the wait loop.
-        query.FindAsync().ContinueWith(t =>
+        var filled = query.FindAsync().ContinueWith(t =>
         {
             foreach (var point in t.Result)
             {
@@ -319,9 +319,17 @@ public class CharacterNavManager : MonoBehaviour
             parseDone = true;
         });
 
-        while (!parseDone)
+        while (!filled.IsCompleted)
         {
             yield return null;
+        }
+        // A failed query (t.Result throws) or no row for the hero leaves nothing to download, so
+        // the loading screen goes away and the next selection tries again.
+        if (!parseDone || imgs[0] == null)
+        {
+            scroller.enabled = true;
+            loadingGroup.SetActive(false);
+            yield break;
         }
         Debug.Log("DONE LOADING BGs");
         System.IO.Directory.CreateDirectory(path);
@@ -341,10 +349,15 @@ public class CharacterNavManager : MonoBehaviour
                 PlayerPrefs.Save();
             }
             
+            www.Dispose();
             File.WriteAllBytes(imgPath, imgBytes);
             i++;
         }
-        LoadImages(heroIndex, path + "/" + hero);
+        // A hero picked meanwhile has his own load; this one's files stay for next time.
+        if (heroIndex == (int)_selectedCharacter)
+        {
+            LoadImages(heroIndex, path + "/" + hero);
+        }
     }
 
 
@@ -366,6 +379,7 @@ public class CharacterNavManager : MonoBehaviour
         Debug.Log("LOADING BGS");
         Debug.Log("Hero Index: " + hero + " Path: " + path);
         yield return StartCoroutine(LoadSpriteFromStorage(path + 0 + ".png"));
+        DestroyLoaded(charImage1.sprite);
         charImage1.sprite = loadedSprite;
         grad1.sprite = grad1Sprites[hero];
         grad2.sprite = grad2Sprites[hero];
@@ -378,9 +392,24 @@ public class CharacterNavManager : MonoBehaviour
         {
             yield return StartCoroutine(LoadSpriteFromStorage(path + 1 + ".png"));
         }
+        DestroyLoaded(charImage2.sprite);
         charImage2.sprite = loadedSprite;
         yield return StartCoroutine(LoadSpriteFromStorage(path + 2 + ".png"));
+        DestroyLoaded(charImage3.sprite);
         charImage3.sprite = loadedSprite;
+    }
+
+    /// <summary>
+    /// Destroys a background that LoadSpriteFromStorage made, and its texture, as its image takes
+    /// another; the shared spinner stays.
+    /// </summary>
+    void DestroyLoaded(Sprite old)
+    {
+        if (old != null && old != spinner)
+        {
+            Destroy(old.texture);
+            Destroy(old);
+        }
     }
 
     /// <summary>

@@ -77,8 +77,10 @@ namespace Tests.Jobs
 			File.WriteAllText(Path.Combine(data, "Versions.json"), "[]");
 			string F(string n) => "{\"__type\":\"File\",\"name\":\"" + n + "\"}";
 			File.WriteAllText(Path.Combine(data, "CharacterBackgrounds.json"), "[{\"character\":\"HULK\",\"bio\":" + F("x") + "},"
-				+ "{\"character\":\"THOR\",\"bio\":" + F("t0.png") + ",\"photoOpp\":" + F("t1.png") + ",\"digitalDressup\":" + F("t2.png") + "}]");
-			for (int i = 0; i < 3; i++) Png(Path.Combine(data, "files", "t" + i + ".png"), 10 + i);
+				+ "{\"character\":\"THOR\",\"bio\":" + F("t0.png") + ",\"photoOpp\":" + F("t1.png") + ",\"digitalDressup\":" + F("t2.png") + "},"
+				+ "{\"character\":\"IRONMAN\",\"bio\":" + F("t0.png") + ",\"photoOpp\":" + F("t1.png") + ",\"digitalDressup\":" + F("t2.png") + "},"
+				+ "{\"character\":\"ULTRON\",\"bio\":" + F("t3.png") + ",\"photoOpp\":" + F("t4.png") + ",\"digitalDressup\":" + F("t5.png") + "}]");
+			for (int i = 0; i < 6; i++) Png(Path.Combine(data, "files", "t" + i + ".png"), 10 + i);
 			OpenCharacters();
 
 			// First run flags every hero; HAWKEYE's button is transparent and unmarked, THOR's shown and marked.
@@ -98,6 +100,17 @@ namespace Tests.Jobs
 			Assert.True(nav.suitUpUnlockButton.activeSelf && !nav.suitUpLaunchButton.activeSelf);
 			Assert.Same(nav.grad1Sprites[2], nav.grad1.sprite);
 			Assert.Equal(LocalizationManager.Instance.GetStringForCharacterText("bio", CHARACTER.THOR), bio.text);
+
+			// ULTRON picked while IRONMAN's download runs: ULTRON's download finishes and shows, THOR's backgrounds are destroyed.
+			var thor = new[] { nav.charImage1, nav.charImage2, nav.charImage3 }.SelectMany(i => new Object[] { i.sprite, i.sprite.texture }).ToArray();
+			string bg = Path.Combine(persistent, "Backgrounds");
+			Pick(CHARACTER.IRONMAN);
+			Assert.True(Until(() => File.Exists(Path.Combine(bg, "IRONMAN", "IRONMAN1.png"))));
+			Pick(CHARACTER.ULTRON);
+			Assert.True(Until(() => Widths().SequenceEqual(new[] { 13, 14, 15 })));
+			Assert.True(File.Exists(Path.Combine(bg, "ULTRON", "ULTRON2.png")));
+			Assert.Equal("ULTRON", nav.headerName.text);
+			Assert.All(thor, o => Assert.True(o == null));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
@@ -142,6 +155,12 @@ namespace Tests.Jobs
 			Assert.True(Until(() => Widths().SequenceEqual(new[] { 9, 4, 9 })));
 			Assert.Same(nav.spinner, nav.charImage2.sprite);
 			Assert.Equal(1, PlayerPrefs.GetInt("CorruptDownloadArt_CAPTAINAMERICA", 0));
+
+			// The backend unreachable: the background query fails and the loading screen goes away.
+			Parse.ParseClient.DataFolder = null;
+			Pick(CHARACTER.THOR);
+			Assert.True(nav.loadingGroup.activeSelf);
+			Assert.True(Until(() => !nav.loadingGroup.activeSelf));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
