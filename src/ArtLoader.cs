@@ -247,6 +247,11 @@ public class ArtLoader : MonoBehaviour
 			}
 		}
 		
+		if (btsToUse.Count > 0)
+		{
+			artSection.SetActive(true);
+		}
+		
 		//display items
 		for (int i = 0; i < btsToUse.Count; i++)
 		{
@@ -295,6 +300,10 @@ public class ArtLoader : MonoBehaviour
 			Vector2 UIContainerSize = scrollerContentRect.sizeDelta;
 			UIContainerSize.y = vLayoutRect.sizeDelta.y;
 			scrollerContentRect.sizeDelta = UIContainerSize;
+		}
+		else
+		{
+			artSection.SetActive (true);
 		}
 		
 		// New items go onto the end of the pool, so index i always lines up with the i-th key

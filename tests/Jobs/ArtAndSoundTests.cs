@@ -195,6 +195,12 @@ namespace Tests.Jobs
 			Assert.Equal(new[] { true, false, false }, art.scriptPool.Select(i => i.gameObject.activeSelf));
 			Assert.Equal(downloads, EngineHost.Log.Count(l => l.Contains("Updating art subsection")));
 			Assert.False(loading.activeSelf);
+
+			// A hero without art hides the art section; the next hero with art shows it again.
+			art.SetCharacterArt("THOR");
+			Assert.True(Wait(() => !art.artSection.activeSelf));
+			art.SetCharacterArt("VISION");
+			Assert.True(Wait(() => art.artSection.activeSelf && Shown(art).SequenceEqual(new[] { 13 })));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 
