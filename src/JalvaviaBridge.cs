@@ -63,8 +63,15 @@ public class JalvaviaBridge : MonoBehaviour
         yield return www;
 
         string json = www.text;
+        www.Dispose();
         
         JSONNode dataObj = JSONNode.Parse(json);
+        // A failed request or a body that is not JSON parses to null: the list is then empty.
+        if (dataObj == null)
+        {
+            itemList = new List<Dictionary<string, string>>();
+            yield break;
+        }
         JSONArray items = dataObj["item"].AsArray;
 
         itemList = new List<Dictionary<string, string>>();

@@ -164,6 +164,34 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void NewHeroWhileImagesDownload_KeepsItsOwnImages_FailedFetchShowsEmptyMessage()
+		{
+			LaunchApp();
+			using StandInServer server = Serve();
+			// THOR's images come slowly; HULK, picked meanwhile, has one product whose image is a local file.
+			server.FileChunkBytes = 8; server.FileChunkDelayMs = 100;
+			string png = Path.Combine(server.DataFolder, "h.png");
+			File.WriteAllBytes(png, new Texture2D(9, 2).EncodeToPNG());
+			File.WriteAllText(Path.Combine(server.DataFolder, "topics", "hulk.json"), "[{\"name\":\"Fist\",\"url\":\"/h\",\"itemImage300\":\"file://" + png + "\",\"price\":\"$1\"}]");
+			ProductsLoader loader = null;
+			EngineHost.Scenes["Characters"] = () => { GalleniaCache cache = GalleniaCache.Instance; loader = Products(); };
+			CharacterNavManager.SetSelectedCharacter(CharacterNavManager.CHARACTER.THOR);
+			Application.LoadLevel("Characters");
+			Assert.True(Until(() => loader != null && loader.itemScriptPool.Count == 3));
+			loader.SetProducts("HULK");
+			Assert.True(Until(() => loader.itemScriptPool[0].image.sprite?.texture.width == 9));
+			for (int i = 0; i < 200; i++) { EngineHost.Step(); System.Threading.Thread.Sleep(10); }
+			Assert.Equal("Fist", loader.itemScriptPool[0].description.text);
+			Assert.Equal(9, loader.itemScriptPool[0].image.sprite.texture.width);
+
+			// The retailer unreachable: the fetch fails and the empty-list message shows.
+			server.Dispose();
+			loader.SetProducts("THOR");
+			Assert.True(Until(() => loader.emptyListMessage.activeSelf));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
 		public void ProductLinkAsksFirst_CancelOpensNothing_ContinueOpensUrlOnce()
 		{
 			LaunchApp();
