@@ -31,6 +31,7 @@ public class ArtItem : MonoBehaviour
 	{
 		bgImage.color = itemColor;
 		this.image.sprite = spinner;
+		StopAllCoroutines();
 		StartCoroutine(this.LoadSpriteFromStorage(itemImagePath, false));
 		
 		fullImagePath = itemFullImagePath;
@@ -39,6 +40,7 @@ public class ArtItem : MonoBehaviour
 
 	public void SetItemCharacter(CharacterNavManager.CHARACTER itemCharacter, Sprite itemThumb, Color itemColor)
 	{
+		StopAllCoroutines();
 		this.image.sprite = itemThumb;
 		bgImage.color = itemColor;
 		character = itemCharacter;

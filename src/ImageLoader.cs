@@ -22,6 +22,11 @@ public class ImageLoader
         string url = "jar:file://" + Application.dataPath + "!/assets/" + imageName;
         WWW www = new WWW(url);
         yield return www;
+        if (www.error != null)
+        {
+            Debug.Log(www.error);
+            yield break;
+        }
 
         // Point filtering keeps pixel edges sharp; the non-readable texture skips a CPU-side pixel
         // copy.

@@ -18,6 +18,7 @@ public class SoundItem : MonoBehaviour
 	{
 		bgImage.color = itemColor;
 		this.image.sprite = waves;
+		StopAllCoroutines();
 		StartCoroutine(this.LoadAudioFromStorage(itemAudioPath));
 
 		ringtonePath = itemRingtonePath;

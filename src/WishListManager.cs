@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 /// <summary>
 /// Keeps favourite products in memory and in Wishlist/wishlist.dat, keyed by item name. orderedList
@@ -169,13 +170,17 @@ public class WishlistManager : MonoBehaviour
             }
 
             // Makes the name usable as a file name. Different names can map to one file: "A B" and
-            // "A/B" both become "A_B".
+            // "A/B" both become "A_B", so a path another favourite holds gets a number.
             string imageName = itemName.Replace("/", "_");
             imageName = imageName.Replace("\"", "_");
             imageName = imageName.Replace("'", "_");
             imageName = imageName.Replace(" ", "_");
             // The stored image path is relative to persistentDataPath.
             string path1 = "Wishlist/" + imageName + ".jpg";
+            for (int n = 2; favItems.Values.Any(fav => fav["image"] == path1); n++)
+            {
+                path1 = "Wishlist/" + imageName + "_" + n + ".jpg";
+            }
             File.WriteAllBytes(Path.Combine(Application.persistentDataPath, path1), itemImageBytes);
 
             favItems.Add(itemName, new Dictionary<string, string>() { { "url", itemUrl }, { "image", path1 }, { "price", itemPrice } });
@@ -186,15 +191,16 @@ public class WishlistManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Rewrites the whole file from favItems on every call. Field order must match the reader in
-    /// Start: name, url, image, price.
+    /// Rewrites the whole file from favItems, in orderedList's order, on every call. Field order must
+    /// match the reader in Start: name, url, image, price.
     /// </summary>
     static public void UpdateWishlist()
     {
         using (BinaryWriter wishlistWriter = new BinaryWriter(File.Open(Application.persistentDataPath+"/Wishlist/wishlist.dat", FileMode.Create)))
         {
-            foreach (KeyValuePair<string, Dictionary<string, string>> item in favItems)
+            foreach (string itemName in orderedList)
             {
+                KeyValuePair<string, Dictionary<string, string>> item = new KeyValuePair<string, Dictionary<string, string>>(itemName, favItems[itemName]);
                 wishlistWriter.Write(item.Key);
 
                 string itemUrl = string.Empty;
