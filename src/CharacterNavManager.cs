@@ -78,6 +78,8 @@ public class CharacterNavManager : MonoBehaviour
     Sprite[] charImageCache3;
 
     Sprite loadedSprite;
+    // Backgrounds that LoadSpriteFromStorage made; only these are destroyed when replaced.
+    List<Sprite> loadedBackgrounds = new List<Sprite>();
 
     void Awake()
     {
@@ -401,11 +403,11 @@ public class CharacterNavManager : MonoBehaviour
 
     /// <summary>
     /// Destroys a background that LoadSpriteFromStorage made, and its texture, as its image takes
-    /// another; the shared spinner stays.
+    /// another; the spinner and the scene's own sprites stay.
     /// </summary>
     void DestroyLoaded(Sprite old)
     {
-        if (old != null && old != spinner)
+        if (old != null && loadedBackgrounds.Remove(old))
         {
             Destroy(old.texture);
             Destroy(old);
@@ -455,6 +457,7 @@ public class CharacterNavManager : MonoBehaviour
             texture.Compress(true);
         }
         loadedSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 1);
+        loadedBackgrounds.Add(loadedSprite);
         yield return null;
     }
 

@@ -51,11 +51,6 @@ public class ProductItem : MonoBehaviour
 	{
 		// The previous item's image load stops here, so it cannot land on the item's next use.
 		StopAllCoroutines();
-		if (image.sprite != null)
-		{
-			Destroy(image.sprite.texture);
-			Destroy(image.sprite);
-		}
 		description.text = string.Empty;
 		price.text = string.Empty;
 		image.sprite = null;
