@@ -256,9 +256,9 @@ public class InputManager : MonoBehaviour
                     
                     if (currentInput == currentProjectile)
                     {
-                            // Here the firing hero comes from currentAvenger, not from the prompt
-                            // type.
-                            if (currentAvenger.avengerType.Equals("First"))
+                            // The firing hero comes from the prompt type: even types belong to the
+                            // first hero.
+                            if ((int)currentProjectile % 2 == 0)
                             {
                                 fireProjectile(projectile1, gridManager.GetAvenger("First"));
                             }

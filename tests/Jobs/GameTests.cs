@@ -296,6 +296,8 @@ namespace Tests.Jobs
 				Step();
 				Assert.True(im.numberOfInputs == 1 && !im.tapImages[t].activeSelf, calls[t]);
 			}
+			// The hero of each prompt fires it: the second hero's four, though the pattern's hero is the first.
+			Assert.Equal(4, Centre.rightAvenger.avengerAnimator.Triggers.Count(n => n == "Attack"));
 			im.numberOfInputs = 0;
 			Assert.True(RunUntil(() => hulk.moveTimer >= 0.5f && im.inputsToFire.Count == 1, 60));
 			Step();
