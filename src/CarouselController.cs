@@ -18,6 +18,7 @@ public class CarouselController : MonoBehaviour
     private bool rightFound;
 
     private bool setCarousels;
+    private bool carouselMoving;
     private string leftDisplay;
     private string rightDisplay;
 
@@ -243,15 +244,20 @@ public class CarouselController : MonoBehaviour
             yield return StartCoroutine(carouselRotate());
         }
         setCarousels = false;
+        carouselMoving = false;
     }
 
     public void Update()
     {
         if (setCarousels)
         {
-            // Started by string every frame while setCarousels stays true, so several copies can
-            // run at once until the first one clears the flag.
-            StartCoroutine("carouselMove");
+            // Started once per move: carouselMove picks up new targets while it runs and clears
+            // carouselMoving when it ends.
+            if (!carouselMoving)
+            {
+                carouselMoving = true;
+                StartCoroutine("carouselMove");
+            }
 
             // Uses the left list's count for both sides, so the right list must be at least as
             // long.

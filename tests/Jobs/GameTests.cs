@@ -212,6 +212,11 @@ namespace Tests.Jobs
 			Assert.True(centre.leftAvenger.transform.IsChildOf(centre.transform));
 			var car = gc.carousel.GetComponent<CarouselController>();
 			Assert.True(RunUntil(() => car.leftCarousel[2].name == "IronMan" && car.rightCarousel[2].name == "Thor", 300));
+			RunFor(3f);
+			car.SetCarousel("BlackWidow", "Thor"); // two steps on the left, a second each
+			Step(5);
+			Assert.Equal("Thor", car.leftCarousel[2].name);
+			Assert.True(RunUntil(() => car.leftCarousel[2].name == "BlackWidow", 90));
 			Assert.Equal(-5120f, Drag(-4500));
 			Assert.False(gc.readingComic);
 
