@@ -156,6 +156,16 @@ public class Tile : MonoBehaviour
         {
             leftAvenger.gameObject.SetActive(true);
             rightAvenger.gameObject.SetActive(true);
+
+            // A tile that was an end piece before shows a normal building and road again.
+            finalTileLayout.SetActive(false);
+            finalFront.SetActive(false);
+            finalBack.SetActive(false);
+            roadTile.sprite = normalRoad;
+            if (buildingImage.sprite == buildingImages[4])
+            {
+                RandomizeBuilding();
+            }
         }
 
     }

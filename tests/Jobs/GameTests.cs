@@ -408,6 +408,11 @@ namespace Tests.Jobs
 						Assert.Equal(Cell(w, h, ox, oy), Tiles()[w, h].transform.position);
 					}
 			}
+			// A tile that was an end piece and is filled for a direction again shows its direction only.
+			Tile reused = Tiles()[2, 1];
+			reused.PopulateTiles("FinalFront", 0);
+			reused.PopulateTiles("Up", 0);
+			Assert.True(!reused.finalTileLayout.activeSelf && !reused.finalFront.activeSelf && reused.roadTile.sprite == reused.normalRoad && reused.buildingImage.sprite != reused.buildingImages[4]);
 			Clean();
 		}
 	}
