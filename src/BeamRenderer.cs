@@ -167,30 +167,30 @@ public class BeamRenderer : MonoBehaviour {
 		float x0, x1, x2, x3;
 		float y0, y1, y2, y3;
 
-		x0 = 0 * one.x; 
-		x1 = (sprite.border.x) * one.x;
-		x2 = (texSize.x - sprite.border.z) * one.x;
-		x3 = (texSize.x) * one.x;
+		x0 = (sprite.rect.x) * one.x; 
+		x1 = (sprite.rect.x + sprite.border.x) * one.x;
+		x2 = (sprite.rect.x + texSize.x - sprite.border.z) * one.x;
+		x3 = (sprite.rect.x + texSize.x) * one.x;
 
-		y0 = 0 * one.y; 
+		y0 = (sprite.rect.y) * one.y; 
 		nineSlideUVs[i++] = new Vector2(x0, y0);
 		nineSlideUVs[i++] = new Vector2(x1, y0);
 		nineSlideUVs[i++] = new Vector2(x2, y0);
 		nineSlideUVs[i++] = new Vector2(x3, y0);
 
-		y1 = (sprite.border.y) * one.y;
+		y1 = (sprite.rect.y + sprite.border.y) * one.y;
 		nineSlideUVs[i++] = new Vector2(x0, y1);
 		nineSlideUVs[i++] = new Vector2(x1, y1);
 		nineSlideUVs[i++] = new Vector2(x2, y1);
 		nineSlideUVs[i++] = new Vector2(x3, y1);
 		
-		y2 = (texSize.y - sprite.border.w) * one.y;
+		y2 = (sprite.rect.y + texSize.y - sprite.border.w) * one.y;
 		nineSlideUVs[i++] = new Vector2(x0, y2);
 		nineSlideUVs[i++] = new Vector2(x1, y2);
 		nineSlideUVs[i++] = new Vector2(x2, y2);
 		nineSlideUVs[i++] = new Vector2(x3, y2);
 
-		y3 = (texSize.y) * one.y;
+		y3 = (sprite.rect.y + texSize.y) * one.y;
 		nineSlideUVs[i++] = new Vector2(x0, y3);
 		nineSlideUVs[i++] = new Vector2(x1, y3);
 		nineSlideUVs[i++] = new Vector2(x2, y3);

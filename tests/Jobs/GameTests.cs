@@ -245,6 +245,11 @@ namespace Tests.Jobs
 			Assert.True(im.numberOfInputs == 0 && im.projectile1.gameObject.activeSelf && !im.tapImages[0].activeSelf);
 			Assert.Contains("Attack", centre.leftAvenger.avengerAnimator.Triggers);
 			Assert.Equal(16, im.ironBeam.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+			var sheetBeam = new GameObject("SheetBeam").AddComponent<BeamRenderer>(); // its sprite sits at (32, 16) in a 64 px sheet
+			(sheetBeam.sprite, sheetBeam.objectA, sheetBeam.objectB) = (Sprite.Create(new Texture2D(64, 64), new Rect(32, 16, 32, 32), Vector2.zero), hulk.transform, centre.transform);
+			Step();
+			Vector2[] uv = sheetBeam.GetComponent<MeshFilter>().sharedMesh.uv;
+			Assert.Equal((new Vector2(0.5f, 0.25f), new Vector2(1f, 0.75f)), (uv[0], uv[15]));
 			Step(2);
 			Assert.True(!hulk.hulkAttack && hulk.moveHulk && hulk.currentObstacle.name == "ExplosiveObstacle");
 
