@@ -30,6 +30,10 @@ public class BeamAnimator : MonoBehaviour {
 	/// </summary>
 	public void ShootBeam(Vector3 start, Vector3 end, float world_length, float world_speed)
 	{
+		// Coincident points leave no path to run along, so no beam is shot.
+		if(start == end)
+			return;
+
 		float screenlength = 1.0f / (start - end).magnitude;
 		AnimatedBeam newBeam = new AnimatedBeam();
 		newBeam.start = start;
