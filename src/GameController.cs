@@ -219,7 +219,8 @@ public class GameController : MonoBehaviour {
 			pauseScreen.SetActive(true);
 		}
 		else {
-			hulk.moveHulk = true;
+			// Before the play button the hulk stays still.
+			hulk.moveHulk = gameStart;
 			pauseScreen.SetActive(false);
 		}
 	}
