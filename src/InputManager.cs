@@ -323,7 +323,7 @@ public class InputManager : MonoBehaviour
                             tapImages[(int)currentProjectile].GetComponent<PromptLerp>().ResetPosition();
                             tapTrackers[(int)currentProjectile].SetActive(false);
                             inputsToFire.Pop();
-                            playPrompt = false;
+                            playPrompt = true;
 
                             currentInput = InputTypes.NoAction; 
                         }
