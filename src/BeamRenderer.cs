@@ -243,7 +243,8 @@ public class BeamRenderer : MonoBehaviour {
 		this.meshFilter.sharedMesh = this.mesh;
 		this.meshRenderer.sharedMaterial = this.material;
 
-		CalculateUVsFromSprite();
+		if(sprite != null)
+			CalculateUVsFromSprite();
 	}
 		
 	private void UpdateMesh()
