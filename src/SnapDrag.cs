@@ -172,6 +172,8 @@ public class SnapDrag : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDrag
                 // it. With panelSize -1024 and endPosition -1500 the ratio is 1.46, so a rightward
                 // drag snaps to panel 1 at -1024.
                 currentPanel = (int)(endPosition / panelSize);
+                // A rightward drag always lands on a comic panel, so the background shows again.
+                backgroundPanel.SetActive(true);
                 endLerpPosition = currentPanel * panelSize;
             }
             else if (endPosition < currentPosition)
