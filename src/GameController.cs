@@ -219,8 +219,8 @@ public class GameController : MonoBehaviour {
 			pauseScreen.SetActive(true);
 		}
 		else {
-			// Before the play button the hulk stays still.
-			hulk.moveHulk = gameStart;
+			// Before the play button and during an attack the hulk stays still.
+			hulk.moveHulk = gameStart && !hulk.hulkAttack;
 			pauseScreen.SetActive(false);
 		}
 	}

@@ -293,6 +293,8 @@ namespace Tests.Jobs
 			Open(true);
 			Play();
 			Touch(Centre.leftObstaclePath[0]);
+			gc.PauseGame(); // a pause and resume in the attack leave the hulk at the obstacle
+			gc.PauseGame();
 			string[] calls = { "AvengerOneTap", "AvengerTwoTap", "AvengerOneSwipe", "AvengerTwoSwipe", "AvengerOneDouble", "AvengerTwoDouble", "AvengerOneTriple", "AvengerTwoTriple" };
 			for (int t = 0; t < calls.Length; t++)
 			{
