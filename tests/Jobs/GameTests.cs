@@ -212,6 +212,11 @@ namespace Tests.Jobs
 			Assert.True(centre.leftAvenger.transform.IsChildOf(centre.transform));
 			var car = gc.carousel.GetComponent<CarouselController>();
 			Assert.True(RunUntil(() => car.leftCarousel[2].name == "IronMan" && car.rightCarousel[2].name == "Thor", 300));
+			RunFor(3f);
+			car.SetCarousel("BlackWidow", "Thor"); // two steps on the left, a second each
+			Step(5);
+			Assert.Equal("Thor", car.leftCarousel[2].name);
+			Assert.True(RunUntil(() => car.leftCarousel[2].name == "BlackWidow", 90));
 			Assert.Equal(-5120f, Drag(-4500));
 			Assert.False(gc.readingComic);
 
@@ -240,6 +245,11 @@ namespace Tests.Jobs
 			Assert.True(im.numberOfInputs == 0 && im.projectile1.gameObject.activeSelf && !im.tapImages[0].activeSelf);
 			Assert.Contains("Attack", centre.leftAvenger.avengerAnimator.Triggers);
 			Assert.Equal(16, im.ironBeam.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+			var sheetBeam = new GameObject("SheetBeam").AddComponent<BeamRenderer>(); // its sprite sits at (32, 16) in a 64 px sheet
+			(sheetBeam.sprite, sheetBeam.objectA, sheetBeam.objectB) = (Sprite.Create(new Texture2D(64, 64), new Rect(32, 16, 32, 32), Vector2.zero), hulk.transform, centre.transform);
+			Step();
+			Vector2[] uv = sheetBeam.GetComponent<MeshFilter>().sharedMesh.uv;
+			Assert.Equal((new Vector2(0.5f, 0.25f), new Vector2(1f, 0.75f)), (uv[0], uv[15]));
 			Step(2);
 			Assert.True(!hulk.hulkAttack && hulk.moveHulk && hulk.currentObstacle.name == "ExplosiveObstacle");
 
@@ -283,6 +293,8 @@ namespace Tests.Jobs
 			Open(true);
 			Play();
 			Touch(Centre.leftObstaclePath[0]);
+			gc.PauseGame(); // a pause and resume in the attack leave the hulk at the obstacle
+			gc.PauseGame();
 			string[] calls = { "AvengerOneTap", "AvengerTwoTap", "AvengerOneSwipe", "AvengerTwoSwipe", "AvengerOneDouble", "AvengerTwoDouble", "AvengerOneTriple", "AvengerTwoTriple" };
 			for (int t = 0; t < calls.Length; t++)
 			{
@@ -296,6 +308,8 @@ namespace Tests.Jobs
 				Step();
 				Assert.True(im.numberOfInputs == 1 && !im.tapImages[t].activeSelf, calls[t]);
 			}
+			// The hero of each prompt fires it: the second hero's four, though the pattern's hero is the first.
+			Assert.Equal(4, Centre.rightAvenger.avengerAnimator.Triggers.Count(n => n == "Attack"));
 			im.numberOfInputs = 0;
 			Assert.True(RunUntil(() => hulk.moveTimer >= 0.5f && im.inputsToFire.Count == 1, 60));
 			Step();
@@ -401,6 +415,11 @@ namespace Tests.Jobs
 						Assert.Equal(Cell(w, h, ox, oy), Tiles()[w, h].transform.position);
 					}
 			}
+			// A tile that was an end piece and is filled for a direction again shows its direction only.
+			Tile reused = Tiles()[2, 1];
+			reused.PopulateTiles("FinalFront", 0);
+			reused.PopulateTiles("Up", 0);
+			Assert.True(!reused.finalTileLayout.activeSelf && !reused.finalFront.activeSelf && reused.roadTile.sprite == reused.normalRoad && reused.buildingImage.sprite != reused.buildingImages[4]);
 			Clean();
 		}
 	}
