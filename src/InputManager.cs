@@ -242,7 +242,7 @@ public class InputManager : MonoBehaviour
                     {
                         // In this branch only single taps use tapSound, and swipes, double taps
                         // and triple taps use swipeSound.
-                        if ((int)currentProjectile == 0 || currentProjectile == InputTypes.Tap2)
+                        if (currentProjectile == InputTypes.Tap1 || currentProjectile == InputTypes.Tap2)
                         {
                             tapSound.Play();
                         }
@@ -293,7 +293,7 @@ public class InputManager : MonoBehaviour
                         if (playPrompt)
                         {
                             // Here every tap kind uses tapSound and only swipes use swipeSound.
-                            if ((int)currentProjectile == 0 || currentProjectile == InputTypes.Tap2 || currentProjectile == InputTypes.DoubleTap1 || currentProjectile == InputTypes.DoubleTap2 || currentProjectile == InputTypes.TripleTap1 || currentProjectile == InputTypes.TripleTap2)
+                            if (currentProjectile == InputTypes.Tap1 || currentProjectile == InputTypes.Tap2 || currentProjectile == InputTypes.DoubleTap1 || currentProjectile == InputTypes.DoubleTap2 || currentProjectile == InputTypes.TripleTap1 || currentProjectile == InputTypes.TripleTap2)
                             {
                                 tapSound.Play();
                             }
@@ -310,7 +310,7 @@ public class InputManager : MonoBehaviour
                         {
                             // Here the hero comes from the prompt itself, so first-hero types fire
                             // projectile1.
-                            if ((int)currentProjectile == 0 || currentProjectile == InputTypes.Swipe1 || currentProjectile == InputTypes.DoubleTap1 || currentProjectile == InputTypes.TripleTap1)
+                            if (currentProjectile == InputTypes.Tap1 || currentProjectile == InputTypes.Swipe1 || currentProjectile == InputTypes.DoubleTap1 || currentProjectile == InputTypes.TripleTap1)
                             {
                                 fireProjectile(projectile1, gridManager.GetAvenger("First"));
                             }
