@@ -260,7 +260,7 @@ public class GameController : MonoBehaviour {
 			damagePercent.color = Color.white;
 		}
 		// Shows the raw damage number, e.g. 42.5 becomes "42.5%", with no rounding.
-		damagePercent.text = ((float)cityDamage * 1 + "%").ToString();
+		damagePercent.text = (cityDamage * 1 + "%").ToString();
 	}
 	
 	// Update is called once per frame
