@@ -413,11 +413,9 @@ public class GameController : MonoBehaviour {
 
 								startPosition = new Vector3(-275f,225f,0f);
 
-								Vector3 temp = startPosition;
-								float mag1 = temp.magnitude;
+								float mag1 = startPosition.magnitude;
 
-								Vector3 temp2 = hulk.transform.position;
-								float mag2 = temp2.magnitude;
+								float mag2 = hulk.transform.position.magnitude;
 
 								float percentTime = mag2 / mag1;
 
@@ -445,11 +443,9 @@ public class GameController : MonoBehaviour {
 								// from the right-hand start position.
 								hulkBuster.transform.localScale = new Vector3(-hulkBuster.transform.localScale.x, hulkBuster.transform.localScale.y, hulkBuster.transform.localScale.z);
 
-								Vector3 temp = startPosition;
-								float mag1 = temp.magnitude;
+								float mag1 = startPosition.magnitude;
 								
-								Vector3 temp2 = hulk.transform.position;
-								float mag2 = temp2.magnitude;
+								float mag2 = hulk.transform.position.magnitude;
 								
 								float percentTime = mag2 / mag1;
 
