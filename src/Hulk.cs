@@ -449,7 +449,7 @@ public class Hulk : MonoBehaviour
     /// <summary>
     /// "First" avengers use avenger1Boom. Any other type uses avenger2Boom.
     /// </summary>
-    void PositionBoom(Vector3 avenger, string type)
+    void PositionBoom(Vector3 avengerPosition, string type)
     {
         if (type == "First")
         {
@@ -466,7 +466,7 @@ public class Hulk : MonoBehaviour
             {
                 avenger1Boom.GetComponent<Explosion>().effectAnimator.runtimeAnimatorController = avenger1Boom.GetComponent<Explosion>().crashController;
             }
-            avenger1Boom.transform.position = avenger;
+            avenger1Boom.transform.position = avengerPosition;
             avenger1Boom.SetActive(true);
         }
         else
@@ -484,7 +484,7 @@ public class Hulk : MonoBehaviour
             {
                 avenger2Boom.GetComponent<Explosion>().effectAnimator.runtimeAnimatorController = avenger2Boom.GetComponent<Explosion>().crashController;
             }
-            avenger2Boom.transform.position = avenger;
+            avenger2Boom.transform.position = avengerPosition;
             avenger2Boom.SetActive(true);
         }
     }
