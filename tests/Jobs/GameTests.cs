@@ -10,7 +10,7 @@ using static UnityEngine.EngineHost;
 
 namespace Tests.Jobs
 {
-	// J11: the Comic level's round. The host's part builds the level as it loads (Build) and sends what
+	// The Comic level's round. The host's part builds the level as it loads (Build) and sends what
 	// the engine's physics and the gesture plug-in would: OnTriggerEnter2D and OnTap.
 	public class GameTests
 	{
