@@ -260,7 +260,7 @@ public class GameController : MonoBehaviour {
 			damagePercent.color = Color.white;
 		}
 		// Shows the raw damage number, e.g. 42.5 becomes "42.5%", with no rounding.
-		damagePercent.text = ((float)cityDamage * 1 + "%").ToString();
+		damagePercent.text = (cityDamage * 1 + "%").ToString();
 	}
 	
 	// Update is called once per frame
@@ -413,11 +413,9 @@ public class GameController : MonoBehaviour {
 
 								startPosition = new Vector3(-275f,225f,0f);
 
-								Vector3 temp = startPosition;
-								float mag1 = temp.magnitude;
+								float mag1 = startPosition.magnitude;
 
-								Vector3 temp2 = hulk.transform.position;
-								float mag2 = temp2.magnitude;
+								float mag2 = hulk.transform.position.magnitude;
 
 								float percentTime = mag2 / mag1;
 
@@ -445,11 +443,9 @@ public class GameController : MonoBehaviour {
 								// from the right-hand start position.
 								hulkBuster.transform.localScale = new Vector3(-hulkBuster.transform.localScale.x, hulkBuster.transform.localScale.y, hulkBuster.transform.localScale.z);
 
-								Vector3 temp = startPosition;
-								float mag1 = temp.magnitude;
+								float mag1 = startPosition.magnitude;
 								
-								Vector3 temp2 = hulk.transform.position;
-								float mag2 = temp2.magnitude;
+								float mag2 = hulk.transform.position.magnitude;
 								
 								float percentTime = mag2 / mag1;
 
