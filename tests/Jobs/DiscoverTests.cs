@@ -11,7 +11,7 @@ using L = LocalizationManager.LOCALE;
 
 namespace Tests.Jobs
 {
-	// J8: scanning a sign in Discover unlocks a character or an extra.
+	// Scanning a sign in Discover unlocks a character or an extra.
 	public class DiscoverTests
 	{
 		// A launched app on the given market (the locale is set after the US tables load).

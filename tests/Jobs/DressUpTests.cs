@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-	// J10: the dress-up screen: prop trays, props dragged, pinched and twisted, the camera feed, the shared picture.
+	// The dress-up screen: prop trays, props dragged, pinched and twisted, the camera feed, the shared picture.
 	public class DressUpTests
 	{
 		PropManager props;

@@ -13,7 +13,7 @@ using L = LocalizationManager.LOCALE;
 
 namespace Tests.Jobs
 {
-	// J9: the photo op: pick a hero, track his marker, take, share and clear a photo.
+	// The photo op: pick a hero, track his marker, take, share and clear a photo.
 	public class PhotoOpTests
 	{
 		static readonly string[] Heroes = { "BlackWidow", "CaptainAmerica", "Hawkeye", "Hulk", "Ironman", "Thor", "Vision", "HulkBuster", "Ultron" };

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-	// J12: the 360 VR menu and the experience: one camera, gaze ray on layer 9, stages, shakes, restart, beam.
+	// The 360 VR menu and the experience: one camera, gaze ray on layer 9, stages, shakes, restart, beam.
 	public class VirtualRealityTests
 	{
 		class Vr
