@@ -171,7 +171,7 @@ public class DiscoverManager : MonoBehaviour {
 
 		if (LockedContentManager.DidUnlockAll())
 		{
-			GameObject go = Instantiate(nothingToUnlockPrefab) as GameObject;
+			Instantiate(nothingToUnlockPrefab);
 		}
 	}
 

@@ -156,7 +156,7 @@ public class DiscoverManagerAUS : MonoBehaviour {
 
 		if (LockedContentManager.DidUnlockAll())
 		{
-			GameObject go = Instantiate(nothingToUnlockPrefab) as GameObject;
+			Instantiate(nothingToUnlockPrefab);
 		}
 	}
 
