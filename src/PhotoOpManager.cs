@@ -422,7 +422,7 @@ public class PhotoOpManager : MonoBehaviour
                 loadedAdditive = true;
                 if (LockedContentManager.IsCharacterReleased(GetTheAppropriateGalleniaCharacter(_char)))
                 {
-                    StartCoroutine(checkForAddictiveSceneLoading(_char));
+                    StartCoroutine(checkForAdditiveSceneLoading(_char));
                 }
                 else
                 {
@@ -457,7 +457,7 @@ public class PhotoOpManager : MonoBehaviour
     #endregion INTERNAL METHODS
 
     #region PRIVATE METHODS
-    private IEnumerator checkForAddictiveSceneLoading(GalleniaCharacters _char)
+    private IEnumerator checkForAdditiveSceneLoading(GalleniaCharacters _char)
     {
         yield return StartCoroutine(sceneDowloader.LoadSceneAdditive("PhotoOpp3D"));
         changeThisStateTo(PhotoOpStates.CharacterSelected, _char);
