@@ -76,8 +76,7 @@ public class CaptureImage : MonoBehaviour
   /// </summary>
   public void ShareMode (String filename)
   {
-    String pathToCheck = Application.persistentDataPath + "/"+filename;
-    String shareFilePath = pathToCheck;
+    String shareFilePath = Application.persistentDataPath + "/"+filename;
     EtceteraAndroid.saveImageToGallery(Application.persistentDataPath,filename);
     NativeSharing.Instance.Share_Picture_WithCaption_AndTitle (shareFilePath, LocalizationManager.Instance.GetStringForShare ("emailSubject"),LocalizationManager.Instance.GetStringForShare ("suitUp"));
     if (uiButtons.Length > 0)
@@ -148,8 +147,8 @@ public class CaptureImage : MonoBehaviour
     Destroy (screenshotTexture);
     screenshotTexture = new Texture2D (width, height, TextureFormat.RGB24, false);
     // Ticks give each photo its own file name, so earlier photos are kept.
-    photoOpFileName = ("Superheros" + DateTime.Now.Ticks + ".jpg").ToString();
-    photoOpDataPath = (Application.persistentDataPath + "/" + photoOpFileName).ToString ();
+    photoOpFileName = "Superheros" + DateTime.Now.Ticks + ".jpg";
+    photoOpDataPath = Application.persistentDataPath + "/" + photoOpFileName;
     screenshotTexture.ReadPixels (new Rect (0, 0, width, height), 0, 0);
     screenshotTexture.Apply ();
     // Shows the grab as a preview before the slower JPG encode and write.
