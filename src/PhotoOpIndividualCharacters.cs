@@ -75,9 +75,7 @@ public class PhotoOpIndividualCharacters : MonoBehaviour
     /// </summary>
     internal void ToggleThisCharacterInUI(bool _isTRUE, GalleniaCharacters _char)
     {
-        bool isTRUTH = true;
-		bool _NOW = _isTRUE;
-        switch (_NOW)
+        switch (_isTRUE)
         {
             case false:
                 if (this.MyCharacter != _char)
@@ -87,7 +85,7 @@ public class PhotoOpIndividualCharacters : MonoBehaviour
                 }
                 break;
             case true:
-                if (_NOW == isTRUTH)
+                if (_isTRUE == true)
                 {
 				CharacterNavManager.CHARACTER currentCharacter = PhotoOpManager.Instance.GetTheAppropriateGalleniaCharacter(_char);
 					PhotoOpManager.Instance.SetMenuTintColor(CharacterNavManager.GetCharacterColor(currentCharacter));
@@ -120,14 +118,13 @@ public class PhotoOpIndividualCharacters : MonoBehaviour
     /// </summary>
     private void toggleThisUIButton(bool _toACTIVATE)
     {
-        bool isTRUTH = true;
         switch (_toACTIVATE)
         {
             case false:
                 OnFilter.enabled = false;
                 break;
             case true:
-                if (isTRUTH == _toACTIVATE)
+                if (_toACTIVATE == true)
                 {
                     OnFilter.enabled = true;
                 }

@@ -145,7 +145,6 @@ public class PhotoOpTargets : MonoBehaviour {
 	/// lookup is retried on every call while either reference is still null.
 	/// </summary>
 	private void ToggleAnimation(bool _toACTIVATE, GalleniaCharacters _char) {
-		bool _on = true;
 		if(_char != GalleniaCharacters.Ultron && _char != GalleniaCharacters.HulkBuster) { return; }
 		if(HulkbusterAnimation == null || UltronAnimation == null) {
 			Debug.Log("ANIMATION IS NULL");
@@ -158,7 +157,7 @@ public class PhotoOpTargets : MonoBehaviour {
 		if(_toACTIVATE == false) {
 			deactivateThisAnimation (_char);
 		}
-		else if(_toACTIVATE == _on) {
+		else if(_toACTIVATE == true) {
 			// Each activation stops the earlier loop before starting a new one, so a second
 			// activation while a loop is still running leaves one coroutine driving the Animation.
 			if(animationLoop != null) {

@@ -26,13 +26,11 @@ public class SpriteAnimation : MonoBehaviour {
 	/// Each start launches a new coroutine without stopping an earlier one.
 	/// </summary>
 	internal void ToggleSpriteAnimation(bool _toSTART) {
-		bool _ON = true;
-
 		if(_toSTART == false) {
 			isANIMATING = false;
 			myTexture.enabled = false;
 		}
-		else if(_toSTART == _ON) {
+		else if(_toSTART == true) {
 			isANIMATING = true;
 			myTexture.enabled = true;
 			StartCoroutine(animateSprite());
