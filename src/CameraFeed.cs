@@ -23,7 +23,6 @@ public class CameraFeed : MonoBehaviour {
 
     currCam = 1 ; // The back facing camera is used at the start
 
-    WebCamDevice  devCam = new WebCamDevice ();
     // With two or more cameras, slot 0 ends up as the last back-facing device and slot 1 as the
     // last front-facing one; a slot can stay null if no device of that kind exists.
     if (devices.Length > 1)
@@ -35,7 +34,6 @@ public class CameraFeed : MonoBehaviour {
           camNames [0] = devices [i].name;
         } else if (devices [i].isFrontFacing) {
           camNames [1] = devices [i].name;
-          devCam = devices [i];
         }
 
       }
@@ -46,7 +44,6 @@ public class CameraFeed : MonoBehaviour {
       // throws if there are no devices.
       camNames [0] = devices [0].name;
       camNames [1] = devices [0].name;
-      devCam = devices [0];
     }
 
     // Requests 720x1280 at 30 fps on the camera in slot 1; the device may hand back a different
