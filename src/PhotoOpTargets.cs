@@ -474,7 +474,7 @@ public class PhotoOpTargets : MonoBehaviour {
 		}
 	}
 	/// <summary>
-	/// Hides every enum value in turn, including NONE, which falls through to the default case.
+	/// Hides every enum value in turn, including None, which falls through to the default case.
 	/// </summary>
 	internal void TurnAllOff() {
 		foreach(GalleniaCharacters _char in Enum.GetValues(typeof(GalleniaCharacters))) {
