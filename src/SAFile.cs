@@ -48,7 +48,7 @@ public static class SAFile {
 						if (!System.IO.Directory.Exists(directoryPath))
 						{
 							// Try to create the directory.
-							System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(directoryPath);
+							System.IO.Directory.CreateDirectory(directoryPath);
 							Debug.Log ("The directory was created!");
 							}
 						else
