@@ -21,7 +21,7 @@ public class LoadSceneButton : MonoBehaviour {
         // When everything is unlocked, Discover is not opened and a notice popup appears instead.
         if (sceneToLoad == "Discover" && LockedContentManager.DidUnlockAll())
         {
-            GameObject obj = Instantiate(nothingToUnlockPrefab) as GameObject;
+            Instantiate(nothingToUnlockPrefab);
         }
         else
         {

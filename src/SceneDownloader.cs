@@ -101,7 +101,7 @@ public class SceneDownloader : MonoBehaviour
             if (version == -1)
             {
                 Debug.Log("Never downloaded");
-                GameObject go = Instantiate(dataConnectionPrefab) as GameObject;
+                Instantiate(dataConnectionPrefab);
                 yield break;
             }
         }
@@ -115,7 +115,7 @@ public class SceneDownloader : MonoBehaviour
 
         if (version != bundleInfo.Key)
         {
-            GameObject go = Instantiate(downloadPrefab) as GameObject;
+            GameObject go = Instantiate(downloadPrefab);
             DownloadPopupController controller = go.GetComponent<DownloadPopupController>();
 
             controller.SetDownloadSize(sceneName);
