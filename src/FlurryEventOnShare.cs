@@ -20,7 +20,6 @@ public class FlurryEventOnShare : MonoBehaviour
 	
 	void ShareEvent(string shareType)
 	{
-		string eventLabel = shareType;
-		Metrics.Event(eventLabel);
+		Metrics.Event(shareType);
 	}
 }
