@@ -47,8 +47,7 @@ public class GalleniaCache : MonoBehaviour
     public string characterFilePath(string characterName,string section){
         // Relative to persistentDataPath, e.g. section "SoundClips" and name "THOR" give
         // "SoundClips/THOR/".
-        string path = section + "/" + characterName + "/";
-        return path;
+        return section + "/" + characterName + "/";
     }
 
     public static bool cacheIsDone;
