@@ -642,13 +642,13 @@ public class GalleniaCache : MonoBehaviour
     /// INITIALIZE VIDEOS -----------------------------------------------------------------------------------------------
     IEnumerator InitializeVideoSection(string cacheFileName, string parseTableName)
     {
-        string trailerData = Application.persistentDataPath +
+        string dataFile = Application.persistentDataPath +
             "/" + cacheFileName;
 
         Dictionary<string, KeyValuePair<string, KeyValuePair<string, int>>> tempItemList
             = new Dictionary<string, KeyValuePair<string, KeyValuePair<string, int>>>();
 
-        if (File.Exists(trailerData))
+        if (File.Exists(dataFile))
         {
             bool needsUpdate = false;
             if (cacheStatus == STATUS.ONLINE)
@@ -691,7 +691,7 @@ public class GalleniaCache : MonoBehaviour
             }
             else
             {
-                using (BinaryReader reader = new BinaryReader(File.Open(trailerData, FileMode.Open)))
+                using (BinaryReader reader = new BinaryReader(File.Open(dataFile, FileMode.Open)))
                 {
 
                     while (reader.BaseStream.Position != reader.BaseStream.Length)
