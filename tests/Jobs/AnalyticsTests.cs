@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-	// J14: analytics events through Metrics and the share sheet through NativeSharing.
+	// Analytics events through Metrics and the share sheet through NativeSharing.
 	public class AnalyticsTests
 	{
 		const string Plugin = "com.addispatch.socialsharing_plugin.SocialSharing_Activity";

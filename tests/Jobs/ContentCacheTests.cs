@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-	// J2: GalleniaCache syncs versions, flags and the media and character sections from the backend
+	// GalleniaCache syncs versions, flags and the media and character sections from the backend
 	// replacement (a data folder the test writes), with the corrupt-download checks, and works offline.
 	public class ContentCacheTests
 	{

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-	// J1: launch unpacks the APK's assets, loads the locale's tables and opens MainMenu.
+	// Launch unpacks the APK's assets, loads the locale's tables and opens MainMenu.
 	public class LaunchTests
 	{
 		[Fact]

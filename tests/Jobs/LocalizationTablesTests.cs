@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-	// J15: the editor step rebuilds AppLocale.txt and the Localization files from the backend tables.
+	// The editor step rebuilds AppLocale.txt and the Localization files from the backend tables.
 	public class LocalizationTablesTests
 	{
 		static readonly string[] StringTables = { "MainMenu", "Characters", "Media", "VR", "Popups", "Buttons", "ShareText" };

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-	// J13: login and registration post XML-RPC to the sign-in stand-in and show its faults under the right field.
+	// Login and registration post XML-RPC to the sign-in stand-in and show its faults under the right field.
 	public class LoginTests
 	{
 		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

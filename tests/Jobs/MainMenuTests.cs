@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-	// J3: the main menu, scene loading with the Comic bundle prompt, and the navigation helpers.
+	// The main menu, scene loading with the Comic bundle prompt, and the navigation helpers.
 	public class MainMenuTests : IDisposable
 	{
 		StandInServer server;
