@@ -115,7 +115,7 @@ public class SceneDownloader : MonoBehaviour
 
         if (version != bundleInfo.Key)
         {
-            GameObject go = Instantiate(downloadPrefab);
+            GameObject go = Instantiate(downloadPrefab) as GameObject;
             DownloadPopupController controller = go.GetComponent<DownloadPopupController>();
 
             controller.SetDownloadSize(sceneName);
