@@ -47,8 +47,7 @@ public class GalleniaCache : MonoBehaviour
     public string characterFilePath(string characterName,string section){
         // Relative to persistentDataPath, e.g. section "SoundClips" and name "THOR" give
         // "SoundClips/THOR/".
-        string path = section + "/" + characterName + "/";
-        return path;
+        return section + "/" + characterName + "/";
     }
 
     public static bool cacheIsDone;
@@ -643,13 +642,13 @@ public class GalleniaCache : MonoBehaviour
     /// INITIALIZE VIDEOS -----------------------------------------------------------------------------------------------
     IEnumerator InitializeVideoSection(string cacheFileName, string parseTableName)
     {
-        string trailerData = Application.persistentDataPath +
+        string dataFile = Application.persistentDataPath +
             "/" + cacheFileName;
 
         Dictionary<string, KeyValuePair<string, KeyValuePair<string, int>>> tempItemList
             = new Dictionary<string, KeyValuePair<string, KeyValuePair<string, int>>>();
 
-        if (File.Exists(trailerData))
+        if (File.Exists(dataFile))
         {
             bool needsUpdate = false;
             if (cacheStatus == STATUS.ONLINE)
@@ -692,7 +691,7 @@ public class GalleniaCache : MonoBehaviour
             }
             else
             {
-                using (BinaryReader reader = new BinaryReader(File.Open(trailerData, FileMode.Open)))
+                using (BinaryReader reader = new BinaryReader(File.Open(dataFile, FileMode.Open)))
                 {
 
                     while (reader.BaseStream.Position != reader.BaseStream.Length)

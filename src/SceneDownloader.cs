@@ -101,7 +101,7 @@ public class SceneDownloader : MonoBehaviour
             if (version == -1)
             {
                 Debug.Log("Never downloaded");
-                GameObject go = Instantiate(dataConnectionPrefab) as GameObject;
+                Instantiate(dataConnectionPrefab);
                 yield break;
             }
         }
