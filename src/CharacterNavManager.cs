@@ -165,13 +165,13 @@ public class CharacterNavManager : MonoBehaviour
                 // Indexes 1 and 5 are HAWKEYE and VISION, whose art ships under streaming assets;
                 // before their first update the button is made fully transparent and the indicator
                 // hidden.
-                if (i == 1 || i == 5)
+                if (i == (int)CHARACTER.HAWKEYE || i == (int)CHARACTER.VISION)
                 {
                     Debug.Log("CHECKING");
                     if (PlayerPrefs.GetInt("DidFirstUpdate_" + hero, 0) == 0)
                     {
-                        Image newContentTexy = downloadButtons[i].GetComponent<Image>();
-                        newContentTexy.color = new Color(1, 1, 1, 0);
+                        Image downloadButtonImage = downloadButtons[i].GetComponent<Image>();
+                        downloadButtonImage.color = new Color(1, 1, 1, 0);
                         newContentIndicators[i].SetActive(false);
                     }
                 }
@@ -188,8 +188,8 @@ public class CharacterNavManager : MonoBehaviour
         else
         {
             _selectedCharacter = CHARACTER.HAWKEYE;
-            toggles[1].isOn = true;
-            SetCharacter(1);
+            toggles[(int)CHARACTER.HAWKEYE].isOn = true;
+            SetCharacter((int)CHARACTER.HAWKEYE);
         }
 
     }
@@ -254,17 +254,17 @@ public class CharacterNavManager : MonoBehaviour
         suitUpLaunchButton.SetActive(LockedContentManager.IsCharacterUnlocked((CHARACTER)hero));
         suitUpUnlockButton.SetActive(!LockedContentManager.IsCharacterUnlocked((CHARACTER)hero));
         // Setup Paths
-        string heroOut = ((CHARACTER)hero).ToString();
+        string heroName = ((CHARACTER)hero).ToString();
         // HAWKEYE and VISION read from streaming assets and are never downloaded; a missing folder
         // just leaves the old images.
-        if (hero == 1 || hero == 5)
+        if (hero == (int)CHARACTER.HAWKEYE || hero == (int)CHARACTER.VISION)
         {
             Debug.Log("SetCharacter conditional Hawkeye/Vision");
-            string path = SAVirtualizer.vStreamingAssetsPath + "/Backgrounds/" + heroOut;
+            string path = SAVirtualizer.vStreamingAssetsPath + "/Backgrounds/" + heroName;
             if (System.IO.Directory.Exists(path))
             {
                 Debug.Log("Directory exists, loading images");
-                LoadImages(hero, path + "/" + heroOut);
+                LoadImages(hero, path + "/" + heroName);
             }
             else
             {
@@ -274,10 +274,10 @@ public class CharacterNavManager : MonoBehaviour
         }
         else
         {
-            string path = Application.persistentDataPath + "/Backgrounds/" + heroOut;
+            string path = Application.persistentDataPath + "/Backgrounds/" + heroName;
             if ((System.IO.Directory.Exists(path)) && (!downloadButtons[hero].activeSelf))
             {
-                LoadImages(hero, path + "/" + heroOut);
+                LoadImages(hero, path + "/" + heroName);
             }
             else
             {
@@ -287,7 +287,7 @@ public class CharacterNavManager : MonoBehaviour
                 {
                     System.IO.Directory.Delete(path, true);
                 }
-                StartCoroutine(DownloadBackgroundImages(hero, heroOut, path, true));
+                StartCoroutine(DownloadBackgroundImages(hero, heroName, path, true));
             }
         }
     }
