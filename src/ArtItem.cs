@@ -49,8 +49,8 @@ public class ArtItem : MonoBehaviour
 	
 	public void ClearItem()
 	{
-		this.image.sprite = (Sprite)null;
-		this.fullImage.sprite = (Sprite)null;
+		this.image.sprite = null;
+		this.fullImage.sprite = null;
 		fullImagePath = string.Empty;
 	}
 	
@@ -69,7 +69,7 @@ public class ArtItem : MonoBehaviour
 		}
 		else
 		{
-			GameObject g = Instantiate(dataConnectionPrefab) as GameObject;
+			Instantiate(dataConnectionPrefab);
 		}
 	}
 	

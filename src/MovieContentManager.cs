@@ -34,7 +34,7 @@ public class MovieContentManager : MonoBehaviour
         if((GalleniaCache.cacheStatus == GalleniaCache.STATUS.OFFLINE) && (!System.IO.Directory.Exists(Application.persistentDataPath + "/Gallery/AVENGERS")))
         {
             scroller.enabled = false;
-            GameObject go = Instantiate(dataConnectionPrefab) as GameObject;
+            Instantiate(dataConnectionPrefab);
         }
         else
         {
