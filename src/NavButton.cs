@@ -40,10 +40,10 @@ public class NavButton : MonoBehaviour
 					}
 					else if (GalleniaCache.cacheStatus == GalleniaCache.STATUS.OFFLINE)
 					{
-						Image buttonColor = downloadButton.GetComponent<Image>();
-						if (buttonColor.color == Color.white)
+						Image buttonImage = downloadButton.GetComponent<Image>();
+						if (buttonImage.color == Color.white)
 						{
-							GameObject popup = (GameObject)Instantiate(dataConnectionPrefab) as GameObject;
+							Instantiate(dataConnectionPrefab);
 							Debug.Log ("NEED A DATA CONNECTION TO UPDATE CHARACTER");
 						}
 						else
