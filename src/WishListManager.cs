@@ -125,7 +125,7 @@ public class WishlistManager : MonoBehaviour
         //just set data
         for (int i = 0; i < orderedList.Count; i++)
         {
-            string itemName = orderedList[i] as string;
+            string itemName = orderedList[i];
             Dictionary<string, string> item = favItems[itemName];
             itemScriptPool[i].gameObject.SetActive(true);
             itemScriptPool[i].SetWishlistItem(itemName, item["url"], item["image"], item["price"]);
@@ -176,14 +176,14 @@ public class WishlistManager : MonoBehaviour
             imageName = imageName.Replace("'", "_");
             imageName = imageName.Replace(" ", "_");
             // The stored image path is relative to persistentDataPath.
-            string path1 = "Wishlist/" + imageName + ".jpg";
-            for (int n = 2; favItems.Values.Any(fav => fav["image"] == path1); n++)
+            string imagePath = "Wishlist/" + imageName + ".jpg";
+            for (int n = 2; favItems.Values.Any(fav => fav["image"] == imagePath); n++)
             {
-                path1 = "Wishlist/" + imageName + "_" + n + ".jpg";
+                imagePath = "Wishlist/" + imageName + "_" + n + ".jpg";
             }
-            File.WriteAllBytes(Path.Combine(Application.persistentDataPath, path1), itemImageBytes);
+            File.WriteAllBytes(Path.Combine(Application.persistentDataPath, imagePath), itemImageBytes);
 
-            favItems.Add(itemName, new Dictionary<string, string>() { { "url", itemUrl }, { "image", path1 }, { "price", itemPrice } });
+            favItems.Add(itemName, new Dictionary<string, string>() { { "url", itemUrl }, { "image", imagePath }, { "price", itemPrice } });
             orderedList.Add(itemName);
 
             UpdateWishlist();
@@ -224,7 +224,7 @@ public class WishlistManager : MonoBehaviour
         
         for (int i = 0; i < orderedList.Count; i++)
         {
-            string itemName = orderedList[i] as string;
+            string itemName = orderedList[i];
             Dictionary<string, string> item = favItems[itemName];
 
             // Each item becomes an HTML link showing its name and price; the composer is opened in
