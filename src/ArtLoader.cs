@@ -214,19 +214,19 @@ public class ArtLoader : MonoBehaviour
 		CharacterNavManager.CHARACTER selectedCharacter = (CharacterNavManager.CHARACTER)Enum.Parse(typeof(CharacterNavManager.CHARACTER), characterName);
 		// Only HAWKEYE and VISION have built-in sprites; any other character gets an empty list,
 		// so every item is hidden.
-		List<Sprite> btsToUse = new List<Sprite>();
+		List<Sprite> spritesToUse = new List<Sprite>();
 		if (selectedCharacter == CharacterNavManager.CHARACTER.HAWKEYE)
 		{
-			btsToUse = hawkeyeSprites;
+			spritesToUse = hawkeyeSprites;
 		} else if (selectedCharacter == CharacterNavManager.CHARACTER.VISION)
 		{
-			btsToUse = visionSprites;
+			spritesToUse = visionSprites;
 		}
 		
 		//match the pool to the amount of sprites, adding items or hiding the extras
-		if (btsToUse.Count > scriptPool.Count)
+		if (spritesToUse.Count > scriptPool.Count)
 		{
-			int numberToAdd = btsToUse.Count - scriptPool.Count;
+			int numberToAdd = spritesToUse.Count - scriptPool.Count;
 			for (int i = 0; i < numberToAdd; i++)
 			{
 				GameObject _newItem = Instantiate(itemPrefab, itemPrefab.transform.position, itemPrefab.transform.rotation) as GameObject;
@@ -238,28 +238,28 @@ public class ArtLoader : MonoBehaviour
 				ArtItem _newArtScript = _newItem.GetComponent<ArtItem>();
 				scriptPool.Add(_newArtScript);	
 			}
-		} else if (btsToUse.Count < scriptPool.Count)
+		} else if (spritesToUse.Count < scriptPool.Count)
 		{
 			// Extra items are hidden rather than destroyed, so the pool can be used again later.
-			for (int i = scriptPool.Count - 1; i >= btsToUse.Count; i--)
+			for (int i = scriptPool.Count - 1; i >= spritesToUse.Count; i--)
 			{
 				scriptPool[i].gameObject.SetActive(false);
 			}
 		}
 		
-		if (btsToUse.Count > 0)
+		if (spritesToUse.Count > 0)
 		{
 			artSection.SetActive(true);
 		}
 		
 		//display items
-		for (int i = 0; i < btsToUse.Count; i++)
+		for (int i = 0; i < spritesToUse.Count; i++)
 		{
 			scriptPool[i].gameObject.SetActive(true);
 			
 			CharacterNavManager.CHARACTER _charName = (CharacterNavManager.CHARACTER)Enum.Parse(typeof(CharacterNavManager.CHARACTER), characterName);
 			scriptPool[i].SetItemCharacter(_charName,
-											 btsToUse[i], 
+											 spritesToUse[i], 
 											 CharacterNavManager.GetCharacterColor (_charName));
 		}
 	}
