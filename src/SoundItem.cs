@@ -50,14 +50,14 @@ public class SoundItem : MonoBehaviour
 
 	}
 	
-	private IEnumerator LoadAudioFromStorage(string imagePath)
+	private IEnumerator LoadAudioFromStorage(string audioPath)
 	{
 		string url = string.Empty;
-		Debug.Log("SoundItem::LoadAudioFromStorage imagePath: " + imagePath);
+		Debug.Log("SoundItem::LoadAudioFromStorage audioPath: " + audioPath);
 		#if UNITY_IOS
-		url = "file://" + System.IO.Path.Combine(Application.persistentDataPath, imagePath);
+		url = "file://" + System.IO.Path.Combine(Application.persistentDataPath, audioPath);
 		#else
-		url = "file://" + System.IO.Path.Combine(Application.persistentDataPath, imagePath);
+		url = "file://" + System.IO.Path.Combine(Application.persistentDataPath, audioPath);
 		#endif
 		WWW www = new WWW (url);
 		
