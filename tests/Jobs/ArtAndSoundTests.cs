@@ -8,7 +8,7 @@ using HERO = CharacterNavManager.CHARACTER;
 
 namespace Tests.Jobs
 {
-	// J5: character art and sound clips fill from the content cache, update, open, play and share.
+	// Character art and sound clips fill from the content cache, update, open, play and share.
 	public class ArtAndSoundTests
 	{
 		static readonly Sprite Spinner = Sprite.Placeholder("spinner", 4, 4);
@@ -79,7 +79,7 @@ namespace Tests.Jobs
 			EngineHost.Scenes["Characters"] = () =>
 			{
 				new GameObject("Panel").AddComponent<RectTransform>();
-				// The character page itself is J4's; here only the loading screen that the loaders turn on.
+				// The character page itself is tested in CharacterBrowserTests; here only the loading screen that the loaders turn on.
 				var nav = AppHost.Add<CharacterNavManager>("CharacterNavManager");
 				nav.enabled = false;
 				nav.scroller = AppHost.Add<ScrollRect>("Scroller");

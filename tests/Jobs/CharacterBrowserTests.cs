@@ -8,7 +8,7 @@ using static CharacterNavManager;
 
 namespace Tests.Jobs
 {
-	// J4: the character browser picks a hero, fills his texts and lock state, and loads his backgrounds.
+	// The character browser picks a hero, fills his texts and lock state, and loads his backgrounds.
 	public class CharacterBrowserTests
 	{
 		CharacterNavManager nav;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-	// J7: the media page loads the gallery, behind-the-scenes and video sections through the cache.
+	// The media page loads the gallery, behind-the-scenes and video sections through the cache.
 	public class MediaPageTests
 	{
 		class Page { public MovieContentManager manager; public ArtLoader gallery, bts; public VideoLoader trailers, interviews; public PreOrder preorder; }

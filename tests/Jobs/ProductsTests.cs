@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-	// J6: retailer products of the selected hero from the stand-in server, favourites in the wishlist.
+	// Retailer products of the selected hero from the stand-in server, favourites in the wishlist.
 	public class ProductsTests
 	{
 		static readonly string[] Names = { "Thor Hammer", "Thor's Cape", "Asgard \"Mug\"" };
